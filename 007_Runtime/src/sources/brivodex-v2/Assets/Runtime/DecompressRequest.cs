@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace velratia
+{
+    public class DecompressRequest : Request
+    {
+        private int m_index;
+        private readonly List<string> m_files = new List<string>();
+        public int count { get; private set; }
+
+        public int index => m_index;
+
+        public string outputPath { get; set; }
+
+        public string inputPath { get; set; }
+
+        public static DecompressRequest Get()
+        {
+            return new DecompressRequest();
+        }
+
+        private void Decompress(string _file)
+        {
+            var info = new FileInfo(_file);
+            var bundle = Path.GetFileName(_file);
+            if (Assets.versions == null) return;
+            if (Assets.versions.TryGetBundle(bundle, out var bundle2))
+            {
+                if (info.Length != (long) bundle2.zipSize) return;
+                Assets.Decompress(_file, outputPath);
+            }
+            else if (Assets.versions.TryGetPack(bundle, out var pack))
+            {
+                if (info.Length != (long) pack.zipSize) return;
+                Assets.Decompress(_file, outputPath);
+            }
+            else
+            {
+                if (Assets.assetPacks == null) return;
+                if (!Assets.assetPacks.TryGetPack(bundle, out pack)) return;
+                if (info.Length != (long) pack.zipSize) return;
+                Assets.Decompress(_file, outputPath);
+            }
+        }
+
+        protected override void OnStart()
+        {
+            if (string.IsNullOrEmpty(inputPath)) inputPath = Assets.dataPath + "/" + "ZipFiles";
+            var files = Directory.GetFiles(inputPath, "*.bundle", SearchOption.AllDirectories);
+            m_files.AddRange(files);
+            count = m_files.Count;
+            if (count == 0)
+            {
+                status = RequestStatus.Completed;
+                return;
+            }
+
+            if (string.IsNullOrEmpty(outputPath)) outputPath = Assets.dataPath + "/" + "Bundles";
+            if (!Directory.Exists(outputPath)) Directory.CreateDirectory(outputPath);
+            Task.Run(() =>
+            {
+                Parallel.ForEach(m_files, _file =>
+                {
+                    Decompress(_file);
+                    Interlocked.Increment(ref m_index);
+                });
+            });
+        }
+
+        protected override void OnUpdate()
+        {
+            if (m_index < m_files.Count)
+            {
+                progress = m_index * 1f / count;
+                return;
+            }
+
+            status = RequestStatus.Completed;
+        }
+
+        protected override void OnComplete()
+        {
+        }
+    }
+}

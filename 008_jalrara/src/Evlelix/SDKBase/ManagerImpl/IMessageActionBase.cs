@@ -1,0 +1,5 @@
+namespace SDKBase {
+    interface IMessageActionBase {
+        void Start();
+    }
+}

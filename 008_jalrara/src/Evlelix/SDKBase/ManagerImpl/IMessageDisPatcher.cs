@@ -1,0 +1,5 @@
+namespace SDKBase {
+    public interface IMessageDispatcher {
+        void FireMessage(string key, string value);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Star.LauncherCore
+{
+    /// <summary>
+    /// 协议基类
+    /// </summary>
+    [System.Serializable]
+    public abstract class BaseProto
+    {
+    }
+}
