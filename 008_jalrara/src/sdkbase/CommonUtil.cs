@@ -422,8 +422,12 @@ namespace SDKBase
             return defaultValue;
         }
 
-        public static void SendError(string errorStr, int code = 1, SDKMsgConfig.E_ErrorType errorType = SDKMsgConfig.E_ErrorType.SessionError, bool isClose = false, int countDownTime = 10)
+        public static void SendError(string errorStr, int code = 1, SDKMsgConfig.E_ErrorType errorType = SDKMsgConfig.E_ErrorType.SessionError, bool isClose = false, int countDownTime = 10, bool isTrace = false)
         {
+            if (isTrace)
+            {
+                EVLELIX.Instance().SDKError(errorStr, true);
+            }
             SDKMsgConfig.MessageInfo msg = new SDKMsgConfig.MessageInfo();
             msg.type = SDKMsgConfig.E_MessageType.ShowErrorMsg;
             SDKMsgConfig.ErrorMsg errorMsg = new SDKMsgConfig.ErrorMsg();

@@ -82,6 +82,7 @@ namespace Star.LauncherCore {
                     resultNotify.extra = args;
                     Singleton<MessageDispatcher>.Instance().SendMessage("CheckTokenSuccess");
                 } else {
+                    resultNotify.errorMsg = "获取融合token失败";
                      var reportData = await ReportLogic.GetPublicArgs();
                     reportData["generic_enum"] = "unknow";
                     reportData["status"] = -1;
@@ -89,7 +90,6 @@ namespace Star.LauncherCore {
                     reportData["error_message"] = resultNotify?.errorMsg ?? "unknow";
                     reportData["log_info"] = "unknow";
                     HttpUtil.ReportThink("", ReportLogic.GetReportData("sdk_login_fail",  reportData));
-                    resultNotify.errorMsg = "获取融合token失败";
                     resultNotify.code = EErrorCode.E_TOKEN_CHECK_ERROR;
                     
                 }

@@ -56,7 +56,7 @@ namespace SDKBase
 
         public static string JTPayKey = "";
         public static string JTInitKey = "";
-        public static string ConfigKey = "";
+        public static string ConfigKey = "YOUR_CONFIG_KEY";
         public static string GMPayAesKey = "";
 
         private const string JTTestPayUrl = "https://sdktest.sdkplatform.example";
@@ -911,7 +911,7 @@ namespace SDKBase
                 if (json["data"].ContainsKey("userUnbindUrl"))
                 {
                     MyUser.Instance().userUnbindWxUrl = json["data"]["userUnbindUrl"].ToString();
-                    EVLELIX.Instance().SDKLog("MyUser.Instance().userUnbindUrl = " + MyUser.Instance().userUnbindWxUrl ,wx: false);
+                    EVLELIX.Instance().SDKLog("MyUser.Instance().userUnbindUrl = " + MyUser.Instance().userUnbindWxUrl ,isLogRelease: false);
                 }
 
                 if (json["data"].ContainsKey("userBindSwitch"))
@@ -1165,7 +1165,7 @@ namespace SDKBase
                     .Append("channelID=").Append(GetValueByKey(form, "channelID")).Append("debugIdentifier=").Append(WebUtility.UrlEncode(GetValueByKey(form, "debugIdentifier"))).Append("deviceID=").Append(GetValueByKey(form, "deviceID"));
                 int plainLength = sb.Length;
                 sb.Append(EVLELIX.Instance().GetRegion() < 0 ? debugKey : releaseKey);
-                EVLELIX.Instance().SDKLog($"sign before = {sb.ToString(0, plainLength)}",wx: false);
+                EVLELIX.Instance().SDKLog($"sign before = {sb.ToString(0, plainLength)}",isLogRelease: false);
                 var sign = MD5Util.MD5(sb.ToString());
                 form.Add("sign", sign);
                 var result = await HttpUtil.PostAsync(GetU8Url() + unionQueryDebug, form);

@@ -314,7 +314,7 @@ namespace SDKBase
                         "\r\nwin_machine_id = " + CommonUtil.GetMachineGUID() +
                         "\r\nwin_product_id = " + CommonUtil.GetWindowProductID() +
                         "\r\nwin_uuid = " + CommonUtil.GetBaseBoardID() +
-                        "\r\napp_version = " + GetAppBuild() + "\r\napp_build = " + GetAppBuild() +
+                        "\r\napp_version = " + GetAppVersion() + "\r\napp_build = " + GetAppBuild() +
                         "\r\nos_version = " + CommonUtil.GetOSVersion() +
                         "\r\ndisk_drivers = " + CommonUtil.GetDiskDrives() + "\r\ndisk_drivers_name = " + CommonUtil.GetDisplayDeviceName() +
                         "\r\ntotal_memory = " + CommonUtil.GetPhysicalMemory() + "\r\n");

@@ -82,7 +82,7 @@ namespace SDKBase
                     thReceive.IsBackground = true;
                     socketSend.SendTimeout = 60;
                     thReceive.Start(socketSend);
-                    Singleton<EVLELIX>.Instance().FireMessage("EVLELIX_SOCKET_Success");
+                    Singleton<EVLELIX>.Instance().FireMessage("EVLELIX_SOCKET_Success", "");
                 }
                 catch (Exception ex)
                 {

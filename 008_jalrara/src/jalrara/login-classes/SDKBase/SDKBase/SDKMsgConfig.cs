@@ -211,6 +211,14 @@ namespace SDKBase
             /// </summary>
             AddictionError = 1,
             SocketError = 2,
+            /// <summary>
+            /// 子进程（下载器）异常
+            /// </summary>
+            JSON_CHILD_ERROR = 3,
+            /// <summary>
+            /// 普通提示
+            /// </summary>
+            normal = 4,
 
         }
     }

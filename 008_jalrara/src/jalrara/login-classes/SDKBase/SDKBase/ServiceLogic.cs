@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using GameLibLitJson;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 
 namespace SDKBase
 {

@@ -26,7 +26,7 @@ namespace SDKBase
                         if (!loginData.isSuccess)
                         {
                             loginResult.isSuccess = false;
-                            loginResult.errorMsg = loginData.errorMsg;
+                            loginResult.errorMsg = loginData.message;
                         }
                         else
                         {

@@ -19,7 +19,7 @@ namespace SDKBase
         {
             var realNameTask = Task.Run(async () =>
             {
-                var loginData = (LoginData)await HttpLogic.GetToken();
+                var loginData = (LoginData)await HttpLogic.GetToken("");
                 if (!loginData.isSuccess)
                 {
                     string errorMsg = "登录异常，请退出游戏重新开始游戏。";
@@ -27,7 +27,7 @@ namespace SDKBase
                     {
                         errorMsg = "请重新使用移动端扫码登录";
                     }
-                    CommonUtil.SendError(errorMsg, 1, SDKMsgConfig.E_ErrorType.AddictionError, isForceClose: true);
+                    CommonUtil.SendError(errorMsg, 1, SDKMsgConfig.E_ErrorType.AddictionError, isClose: true);
                     Singleton<EVLELIX>.Instance().Logout();
                     curTime = 0;
                 }
@@ -36,7 +36,7 @@ namespace SDKBase
                     curTime++;
                     if (curTime > maxReGetTime)
                     {
-                        CommonUtil.SendError("多次获取身份校验异常，请退出游戏重新开始游戏。", 1, SDKMsgConfig.E_ErrorType.AddictionError, isForceClose: true);
+                        CommonUtil.SendError("多次获取身份校验异常，请退出游戏重新开始游戏。", 1, SDKMsgConfig.E_ErrorType.AddictionError, isClose: true);
                         curTime = 0;
                     }
                     SDKMsgConfig.MessageInfo showInfo = new SDKMsgConfig.MessageInfo();

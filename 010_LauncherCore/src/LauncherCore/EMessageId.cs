@@ -1,0 +1,9 @@
+namespace Star.LauncherCore
+{
+    /// <summary>
+    /// 协议编号
+    /// </summary>
+    public enum EMessageId
+    {
+    }
+}
