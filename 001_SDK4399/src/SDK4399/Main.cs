@@ -67,7 +67,7 @@ namespace SDK4399
             HttpUtil.ReportThink("", ReportLogic.GetReportData("sdk_initiated_checkout", reportData, false));
 
             OrderData orderData = await HttpLogic.GetOrderID(info);
-            if(orderData!=null)
+            if(orderData!=null && orderData.isSuccess)
             {
                 int u = 88022;
                 string userID = MyUser.Instance().GetLoginData()?.sdkUserName ?? "";
@@ -98,6 +98,7 @@ namespace SDK4399
             if (timer != null)
             {
                 timer.Close();
+                timer = null;
             }
 
             if (timer == null)

@@ -10,7 +10,6 @@ using System.Security.Policy;
 using System.Threading.Tasks;
 using GameLibLitJson;
 using SDKBase;
-using SDKBase.Validate;
 using SDKDownLoad;
 using Star.LauncherCore;
 using static SDKBase.SDKMsgConfig;

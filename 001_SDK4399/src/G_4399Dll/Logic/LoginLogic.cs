@@ -42,7 +42,7 @@ namespace Star.LauncherCore
                 // 直接转换
                 LoginData loginData = (LoginData)httpData;
 
-                if (loginData != null)
+                if (loginData != null && loginData.isSuccess)
                 {
                     Logger.Info("GetToken: success", false);
 

@@ -83,7 +83,7 @@ namespace SDKSWJoy
                         resultNotify.code = EErrorCode.HttpLoginFailed;
                     }
                     LoginData loginData = (LoginData)httpData;
-                    if (loginData != null)
+                    if (loginData != null && loginData.isSuccess)
                     {
                         Logger.Info("GetToken success");
                         EVLELIX.Instance().SetCanGame(true);

@@ -1,5 +1,5 @@
 using GameLibLitJson;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 using SDKBase;
 using System;
 using System.Text;

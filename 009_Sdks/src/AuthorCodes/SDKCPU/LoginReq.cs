@@ -7,7 +7,7 @@ namespace Star.LauncherCore
 {
     public class CheckTokenTELLETROReq : BaseReq<DownLoadCheckTokenResp>
     {
-        private string data = "";
+        public string data = "";
         protected override async Task<DownLoadCheckTokenResp> ExecInner()
         {
             var json = new JsonData();
@@ -60,7 +60,7 @@ namespace Star.LauncherCore
             SDKBase.Singleton<EVLELIX>.Instance().SetCanGame(resp.code == EErrorCode.Success);
             if (resp.code == EErrorCode.Success)
             {
-                SDKBase.Singleton<EVLELIX>.Instance().StartCheckAdult();
+                SDKBase.Singleton<EVLELIX>.Instance().StartCheckAdult("");
             }
 
             return resp;

@@ -23,9 +23,10 @@ namespace Star.LauncherCore
                     return resp;
                 }
                 LoginData loginData = httpData as LoginData;
-                if (loginData != null)
+                if (loginData != null && loginData.isSuccess)
                 {
                     Logger.Info("GetToken success");
+                    resp.code = EErrorCode.Success;
                     resp.token = loginData.token;
                     resp.userID = loginData.userID;
                     resp.sdkUserID = loginData.sdkUserID;

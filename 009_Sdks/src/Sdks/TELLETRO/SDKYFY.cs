@@ -43,14 +43,14 @@ namespace SDKYFY
                         notify.code = EErrorCode.Error_IdCard_Too_Many;
                     }
                     LoginData loginData = httpData as LoginData;
-                    if (loginData != null)
+                    if (loginData != null && loginData.isSuccess)
                     {
                         Logger.Info("GetToken success");
                         notify.code = EErrorCode.Success;
                         notify.token = loginData.token;
                         notify.userID = loginData.userID;
                         notify.sdkUserID = loginData.sdkUserID;
-                        notify.extra = callBackData.ToString();
+                        notify.extra = callBackData.ToJson();
 
                         var mReportData = await ReportLogic.GetPublicArgs();
                         mReportData["account_id"] = loginData.userID;

@@ -20,7 +20,7 @@ namespace Star.LauncherCore
                     return resp;
                 }
                 var loginData = httpData as LoginData;
-                if (loginData != null)
+                if (loginData != null && loginData.isSuccess)
                 {
                     Logger.Info("GetToken: ok ");
                     resp.code = EErrorCode.Success;

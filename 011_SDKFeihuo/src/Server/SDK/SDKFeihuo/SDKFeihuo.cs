@@ -20,6 +20,7 @@ namespace SDKFeihuo
         public override void Init()
         {
             base.Init();
+            FeihuoUtils.Init();
             EVLELIX.Instance().SDKLog("Feihuo Init");
             Star.LauncherCore.Singleton<MessageDispatcher>.Instance().RegisterMessageHandler("LoginSuccess", LoginSuccess);
         }
@@ -54,7 +55,7 @@ namespace SDKFeihuo
                         resultNotify.code = EErrorCode.sdk_CD_ing;
                     }
                     LoginData data = httpData as LoginData;
-                    if (data != null)
+                    if (data != null && data.isSuccess)
                     {
                         Logger.Info("GetToken: ok ");
                         resultNotify.code = EErrorCode.Success;
@@ -115,7 +116,7 @@ namespace SDKFeihuo
 
 
             OrderData orderData = await HttpLogic.GetOrderID(info);
-            if (orderData == null)
+            if (orderData == null || !orderData.isSuccess)
             {
                 EVLELIX.Instance().SDKLog("获取融合订单失败");
                 return "";
@@ -127,7 +128,7 @@ namespace SDKFeihuo
             sb.Clear();
             sb.Append("ext=").Append(orderData.orderID).Append("&")
                 .Append("game_id=").Append(2221).Append("&")
-                .Append("money=").Append(info.money/100).Append("&")
+                .Append("money=").Append(info.money/100f).Append("&")
                 .Append("pay_type=").Append(1008).Append("&")//支付方式,1008微信扫码
                 .Append("server=").Append(1).Append("&")
                 .Append("suc_url=&")

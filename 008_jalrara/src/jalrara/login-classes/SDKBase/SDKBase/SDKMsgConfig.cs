@@ -181,6 +181,15 @@ namespace SDKBase
             public string region;
         }
 
+        /// <summary>
+        /// 登录方式，作为错误码发给游戏
+        /// </summary>
+        public enum E_LoginType
+        {
+            /// <summary>剑灵账号</summary>
+            jtID = 1,
+        }
+
         public class ErrorMsg
         {
             /// <summary>错误类型</summary>
@@ -219,6 +228,18 @@ namespace SDKBase
             /// 普通提示
             /// </summary>
             normal = 4,
+            /// <summary>
+            /// 弹窗提示
+            /// </summary>
+            eErrorType_Popup = 5,
+            /// <summary>
+            /// 服务端返回错误
+            /// </summary>
+            ERROR = 6,
+            /// <summary>
+            /// 登录异常
+            /// </summary>
+            Login = 7,
 
         }
     }

@@ -1,0 +1,5 @@
+namespace Star.LauncherCore {
+    public class MessageType {
+        public const string LoginSuccess = "LoginSuccess";
+    }
+}
