@@ -27,6 +27,8 @@ namespace SdkBackend
         public Dictionary<string, string> Form = new Dictionary<string, string>();
         public byte[] Body;
         public string Json;
+        /// <summary>The signature or credentials held.</summary>
+        public bool Accepted;
     }
 
     public partial class BackendServer : IDisposable
@@ -178,7 +180,7 @@ namespace SdkBackend
 
         private Response Handle(Received r)
         {
-            return new Response(404, "no such path: " + r.Path);
+            return HandleSdk(r) ?? new Response(404, "no such path: " + r.Path);
         }
 
         public void Dispose()

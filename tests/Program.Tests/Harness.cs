@@ -134,6 +134,19 @@ namespace Program.Tests
             }
         }
 
+        public void ReceiveNone(int type, int waitMs)
+        {
+            JObject got = null;
+            try
+            {
+                got = Receive(type, waitMs);
+            }
+            catch (Exception e) when (e is IOException || e is Xunit.Sdk.XunitException)
+            {
+            }
+            Assert.Null(got);
+        }
+
         public void Dispose()
         {
             client.Close();
@@ -200,6 +213,25 @@ namespace Program.Tests
             EVLELIX.Instance().sdk?.Destroy();
             MyUser.Instance().SetLoginData(null);
             return EVLELIX.Instance().Init();
+        }
+
+        /// <summary>The requests the stand-in got after the mark (a count of Requests) on that path.</summary>
+        public static IEnumerable<Received> SeenSince(int mark, string path)
+        {
+            return Server.Requests.Skip(mark).Where(x => x.Path == path);
+        }
+
+        /// <summary>Logs in through the SDK's token call with a channel login of the account.</summary>
+        public static LoginResultNotify Login(string account, int realNameType = 5, long juvenilesLimitLoginTime = 0)
+        {
+            Server.AccountOf("{\"code\":\"" + account + "\"}").Player = new JObject
+            {
+                ["realNameType"] = realNameType,
+                ["age"] = realNameType == 5 ? 30 : 12,
+                ["antiAddictType"] = realNameType == 5 ? 0 : 1,
+                ["juvenilesLimitLoginTime"] = juvenilesLimitLoginTime
+            };
+            return DownloadHelp.SDKGetToken("{\"code\":\"" + account + "\"}").Result;
         }
 
         /// <summary>Waits until the condition holds, for work the SDK does on pool threads.</summary>
