@@ -175,7 +175,8 @@ namespace Program.Tests
                 OSSManager.endpoint, TrackUrl, "http://apps.4399.com", "https://mgame.douyu.com",
                 "http://sdktest.gamepub.example", "https://sdkapi.gamepub.example", "https://sdkapi-gray.gamepub.example",
                 "https://hwsdkapi.gamepub.example", "https://dmptest.gamepub.example", "https://dmp.gamepub.example",
-                ApplicationConfig.config.cdn);
+                ApplicationConfig.config.cdn, "https://cdn-down.launcher.example", ApplicationConfig.config.middlePlatformUrl);
+            s.CdnRoot = Path.Combine(Path.GetTempPath(), "launcher-tests", "cdn");
             return s;
         });
 

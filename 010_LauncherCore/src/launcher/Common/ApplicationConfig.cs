@@ -23,5 +23,9 @@ namespace Star.LauncherCore
         public string appKey;
         public string productCode;
         public string version;
+        /// <summary>
+        /// 中台补丁接口地址
+        /// </summary>
+        public string middlePlatformUrl;
     }
 }

@@ -1,3 +1,5 @@
+using System;
+
 namespace Star.LauncherCore
 {
     /// <summary>
@@ -15,8 +17,12 @@ namespace Star.LauncherCore
             return s_default;
         }
 
+        /// <summary>
+        /// 注册游戏，替换之前的游戏时释放它
+        /// </summary>
         public static void RegistGame(IGame game)
         {
+            (s_default as IDisposable)?.Dispose();
             s_default = game;
         }
 

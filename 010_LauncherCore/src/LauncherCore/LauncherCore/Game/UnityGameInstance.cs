@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RestSharp.Extensions.MonoHttp;
+using System.Web;
 using Star.LauncherCore.Config;
 using Star.LauncherCore.Setting;
 using Star.StarDownloader;
@@ -793,7 +793,7 @@ namespace Star.LauncherCore
                     {
                         process.StandardInput.WriteLine(line);
                     }
-                    process.StandardInput.WriteLine("exit \\B %ERRORLEVEL%");
+                    process.StandardInput.WriteLine("exit /B %ERRORLEVEL%");
 
                     process.WaitForExit();
                 });
