@@ -180,7 +180,7 @@ namespace SdkBackend
 
         private Response Handle(Received r)
         {
-            return HandleLauncher(r) ?? HandleSdk(r) ?? new Response(404, "no such path: " + r.Path);
+            return HandleLauncher(r) ?? HandleChannels(r) ?? HandleSdk(r) ?? new Response(404, "no such path: " + r.Path);
         }
 
         public void Dispose()

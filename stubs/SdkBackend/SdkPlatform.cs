@@ -22,6 +22,8 @@ namespace SdkBackend
         public string UserID;
         public string Token;
         public string AccessToken;
+        /// <summary>The channel's own token given at sign-in (JT), which the JT server knows the player by.</summary>
+        public string ChannelToken;
         /// <summary>realNameType (5 adult, 1..4 minor, 0 unregistered), age, antiAddictType, juvenilesLimitLoginTime</summary>
         public JObject Player = new JObject { ["realNameType"] = 5, ["age"] = 30, ["antiAddictType"] = 0, ["juvenilesLimitLoginTime"] = 0 };
     }
@@ -159,6 +161,13 @@ namespace SdkBackend
             }
             var account = AccountOf(extension);
             account.Token = Guid.NewGuid().ToString("N");
+            try
+            {
+                account.ChannelToken = (string)JObject.Parse(extension)["token"] ?? account.ChannelToken;
+            }
+            catch (JsonException)
+            {
+            }
             var p = account.Player;
             return Json(new JObject
             {
@@ -192,22 +201,18 @@ namespace SdkBackend
             var orderID = "U8" + Interlocked.Increment(ref nextId);
             var order = new JObject(r.Form.Select(x => new JProperty(x.Key, x.Value))) { ["orderID"] = orderID, ["paid"] = false };
             Orders[orderID] = order;
-            return Json(new JObject
+            var extension = new JObject
             {
-                ["state"] = 1,
-                ["data"] = new JObject
-                {
-                    ["orderID"] = orderID,
-                    ["extension"] = new JObject
-                    {
-                        ["channelOrderId"] = "CH" + orderID,
-                        ["qrcode"] = "weixin://wxpay/" + orderID,
-                        ["url"] = "https://pay.u8.example/h5?orderID=" + orderID + "&money=" + money,
-                        ["sign"] = Md5(orderID + money + U8Key),
-                        ["payCallbackUrl"] = F(r, "notifyUrl")
-                    }
-                }
-            });
+                ["channelOrderId"] = "CH" + orderID,
+                ["qrcode"] = "weixin://wxpay/" + orderID,
+                ["url"] = "https://pay.u8.example/h5?orderID=" + orderID + "&money=" + money,
+                ["payCallbackUrl"] = F(r, "notifyUrl")
+            };
+            if (OrderSign)
+            {
+                extension["sign"] = Md5(orderID + money + U8Key);
+            }
+            return Json(new JObject { ["state"] = 1, ["data"] = new JObject { ["orderID"] = orderID, ["extension"] = extension } });
         }
 
         private JObject PreOrder(string path, JObject body)

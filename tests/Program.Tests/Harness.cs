@@ -111,13 +111,13 @@ namespace Program.Tests
             client.GetStream().Write(bytes, 0, bytes.Length);
         }
 
-        public JObject Receive(int type, int timeoutMs = 20000)
+        public JObject Receive(int type, int timeoutMs = 20000, Func<JObject, bool> match = null)
         {
             var end = DateTime.Now.AddMilliseconds(timeoutMs);
             var buffer = new byte[10240];
             while (true)
             {
-                var found = received.FirstOrDefault(m => (int)m["type"] == type);
+                var found = received.FirstOrDefault(m => (int)m["type"] == type && (match == null || match(JObject.Parse((string)m["str"]))));
                 if (found != null)
                 {
                     received.Remove(found);

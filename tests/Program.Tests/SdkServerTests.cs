@@ -13,7 +13,6 @@ namespace Program.Tests
 {
     public class SdkServerTests
     {
-        private static readonly object payInfo = new { money = 600, productID = "p1", roleID = "r1", roleName = "role", serverID = "s1", serverName = "S1", productName = "gem", gameOrderID = "cp-1", feePointID = 3 };
 
         [Fact]
         public void StartTakesAntiAddictionTipsClockAndDebugModeFromTheBackEnd()
@@ -73,14 +72,15 @@ namespace Program.Tests
             Sdk.Login("c-payer");
             using (var game = new GameClient())
             {
-                game.Send(new { infoID = 11, type = 1, payInfo });
+                var cpOrderId = Guid.NewGuid().ToString("N");
+                game.Send(new { infoID = 11, type = 1, payInfo = new { money = 600, productID = "p1", roleID = "r1", roleName = "role", serverID = "s1", serverName = "S1", productName = "gem", gameOrderID = cpOrderId, feePointID = 3 } });
                 var reply = game.Receive(101);
-                var order = Sdk.Server.Orders.Values.Last(x => (string)x["cpOrderId"] == "cp-1");
+                var order = Sdk.Server.Orders.Values.Single(x => (string)x["cpOrderId"] == cpOrderId);
                 Assert.Equal(11, (int)reply["infoID"]);
                 Assert.Equal("https://pay.u8.example/h5?orderID=" + order["orderID"] + "&money=600", (string)reply["str"]);
                 Assert.False((bool)order["paid"]);
 
-                game.Send(new { infoID = 12, type = 1, payInfo = new { money = 0, roleID = "r1", gameOrderID = "cp-2" } });
+                game.Send(new { infoID = 12, type = 1, payInfo = new { money = 0, roleID = "r1", gameOrderID = "cp-refused" } });
                 Assert.Equal("订单参数错误", (string)game.Receive(104)["str"]);
             }
         }

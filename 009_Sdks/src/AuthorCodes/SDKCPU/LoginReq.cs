@@ -36,7 +36,7 @@ namespace Star.LauncherCore
                 {
                     resp.code = EErrorCode.Success;
                 }
-                else
+                if (loginData.isAntiAddict)
                 {
                     if (loginData.realNameInfo == null)
                     {
