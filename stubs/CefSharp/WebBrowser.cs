@@ -1,5 +1,8 @@
 // Stand-in for CefSharp (the embedded Chromium, not served by any registry): the browser interfaces
 // that the H5 bridge and the launcher window's handlers call. No renderer stands behind them.
+using System.Collections.Specialized;
+using System.Threading.Tasks;
+
 namespace CefSharp
 {
     public interface IWebBrowser
@@ -14,6 +17,48 @@ namespace CefSharp
 
     public interface IFrame
     {
+        bool IsValid { get; }
+        bool IsMain { get; }
         void ExecuteJavaScriptAsync(string code, string scriptUrl = "about:blank", int startLine = 1);
+        Task<JavascriptResponse> EvaluateScriptAsync(string script);
+    }
+
+    public class JavascriptResponse
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+        public object Result { get; set; }
+    }
+
+    public enum ResourceType
+    {
+        MainFrame,
+        SubFrame,
+        Script,
+        Other
+    }
+
+    public interface IRequest
+    {
+        ResourceType ResourceType { get; }
+        NameValueCollection Headers { get; }
+    }
+
+    public interface IResponse
+    {
+    }
+
+    public interface ICookieManager
+    {
+        bool DeleteCookies(string url = null, string name = null);
+    }
+
+    public interface IJavascriptNameConverter
+    {
+    }
+
+    public interface IJavascriptObjectRepository
+    {
+        IJavascriptNameConverter NameConverter { get; set; }
     }
 }

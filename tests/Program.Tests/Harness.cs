@@ -38,6 +38,9 @@ namespace Program.Tests
 
         public IBrowser GetBrowser() => this;
         public IFrame MainFrame => this;
+        public bool IsValid => true;
+        public bool IsMain => true;
+        public Task<JavascriptResponse> EvaluateScriptAsync(string script) => throw new NotSupportedException();
 
         public void ExecuteJavaScriptAsync(string code, string scriptUrl = "about:blank", int startLine = 1)
         {

@@ -671,18 +671,17 @@ namespace Star.Launcher
                         if (offset >= location.Length)
                         {
                             offset = 0;
-                            writeSize = Math.Min(injection.Length, dataOut.Length - dataOutWritten);
+                            byte[] bytesTemp = Encoding.UTF8.GetBytes(injection);
+                            writeSize = Math.Min(bytesTemp.Length, dataOut.Length - dataOutWritten);
                             if (writeSize > 0)
                             {
-                                byte[] bytesTemp = Encoding.UTF8.GetBytes(injection);
                                 dataOut.Write(bytesTemp, 0, (int)writeSize);
                                 dataOutWritten += writeSize;
                             }
                             //inject字符串尚未copy完
-                            if (writeSize < injection.Length)
+                            if (writeSize < bytesTemp.Length)
                             {
-                                string str = injection.Substring((int)writeSize, injection.Length - (int)writeSize);
-                                overflow.AddRange(Encoding.UTF8.GetBytes(str));
+                                overflow.AddRange(bytesTemp.Skip((int)writeSize));
                             }
                         }
                     }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Star.Launcher
+{
+    public partial class App : Application
+    {
+    }
+}
