@@ -45,17 +45,10 @@ namespace Program.Tests
 
     public class GameTests
     {
-        private static string NewFolder()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "launcher-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         /// <summary>Registers a game the way UpgradeManager.Init does; an installed one has its exe, data and files.lst.</summary>
         private static IGame Game(bool installed, string version = "1.0")
         {
-            var folder = NewFolder();
+            var folder = Sdk.NewFolder();
             var config = new LauncherConfig { gameId = "g" + Guid.NewGuid().ToString("N"), gameName = "Test", exePath = "zgame.exe", gameVersion = "1.0", defaultInstallPath = folder, cdn = ApplicationConfig.config.cdn };
             if (installed)
             {
@@ -80,7 +73,7 @@ namespace Program.Tests
             var page = new Page();
             var game = Game(true);
             var from = game.saveFolder;
-            var dest = Path.Combine(NewFolder(), "moved");
+            var dest = Path.Combine(Sdk.NewFolder(), "moved");
             Assert.Equal(0, (int)page.Request("MoveGameReq", new { destFolder = dest })["code"]);
             Assert.Equal("aaa", File.ReadAllText(Path.Combine(dest, "data", "a.bin")));
             Assert.False(Directory.Exists(from));
@@ -89,11 +82,11 @@ namespace Program.Tests
             Assert.Equal((int)ProgressChangeNotify.EProgressType.MoveGame, (int)last["type"]);
             Assert.Equal(3, (long)last["total"]);
 
-            var busy = NewFolder();
+            var busy = Sdk.NewFolder();
             File.WriteAllText(Path.Combine(busy, "other.txt"), "x");
             Assert.Equal((int)EErrorCode.MoveGameFolderNotEmpty, (int)page.Request("MoveGameReq", new { destFolder = busy })["code"]);
             Game(false);
-            Assert.Equal((int)EErrorCode.GameNotInstalled, (int)page.Request("MoveGameReq", new { destFolder = NewFolder() })["code"]);
+            Assert.Equal((int)EErrorCode.GameNotInstalled, (int)page.Request("MoveGameReq", new { destFolder = Sdk.NewFolder() })["code"]);
         }
 
         [Fact]
@@ -101,7 +94,7 @@ namespace Program.Tests
         {
             var page = new Page();
             var game = Game(false);
-            var empty = NewFolder();
+            var empty = Sdk.NewFolder();
             Assert.Equal(0, (int)page.Request("SetSaveFolderReq", new { folder = empty, isFirst = false })["code"]);
             Assert.Equal(empty, game.saveFolder);
             Assert.Equal((int)EGameState.NotInstalled, (int)page.Notified("GameStateNotify")["state"]);
@@ -114,7 +107,7 @@ namespace Program.Tests
             Assert.Equal("0.9", game.localVersion);
             Assert.Equal(EGameState.NewVersion, game.state);
 
-            Assert.Equal((int)EErrorCode.FolderNotValid, (int)page.Request("SetSaveFolderReq", new { folder = NewFolder() })["code"]);
+            Assert.Equal((int)EErrorCode.FolderNotValid, (int)page.Request("SetSaveFolderReq", new { folder = Sdk.NewFolder() })["code"]);
             Assert.Equal((int)EErrorCode.FolderNotFound, (int)page.Request("SetSaveFolderReq", new { folder = empty + "-missing" })["code"]);
         }
 
@@ -133,13 +126,13 @@ namespace Program.Tests
         {
             var page = new Page();
             var game = Game(true);
-            var exe = Path.Combine(NewFolder(), "zgame");
+            var exe = Path.Combine(Sdk.NewFolder(), "zgame");
             File.Copy("/bin/sleep", exe);
             Process.Start("chmod", "+x " + exe).WaitForExit();
             using (var process = Process.Start(exe, "60"))
             {
                 Sdk.Until(() => game.isRunning);
-                Assert.Equal((int)EErrorCode.GameIsRunning, (int)page.Request("MoveGameReq", new { destFolder = NewFolder() + "/x" })["code"]);
+                Assert.Equal((int)EErrorCode.GameIsRunning, (int)page.Request("MoveGameReq", new { destFolder = Sdk.NewFolder() + "/x" })["code"]);
                 Assert.Equal(0, (int)page.Request("CloseGameReq")["code"]);
                 Assert.True(process.WaitForExit(10000));
                 Assert.False(game.isRunning);
@@ -154,7 +147,7 @@ namespace Program.Tests
             var cdnFile = Path.Combine(Sdk.Server.CdnRoot, "pc", "Game", "1.0", "data.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(cdnFile));
             File.WriteAllBytes(cdnFile, data);
-            var dest = Path.Combine(NewFolder(), "data.bin");
+            var dest = Path.Combine(Sdk.NewFolder(), "data.bin");
             File.WriteAllBytes(dest + ".part", data.Take(150000).ToArray());
             Sdk.Server.DownHosts.Add("cdn-down.launcher.example");
             var mark = Sdk.Server.Requests.Count;
@@ -196,7 +189,7 @@ namespace Program.Tests
             var cdnFile = Path.Combine(Sdk.Server.CdnRoot, "pc", "Game", "1.0", "small.bin");
             Directory.CreateDirectory(Path.GetDirectoryName(cdnFile));
             File.WriteAllText(cdnFile, "some bytes");
-            var dest = Path.Combine(NewFolder(), "small.bin");
+            var dest = Path.Combine(Sdk.NewFolder(), "small.bin");
             var task = new DownloadTask("Game") { cdn = ApplicationConfig.config.cdn };
             task.packages.Add(new DownloadPackage { address = "Game/1.0/small.bin", fileName = dest, totalFileSize = 10, md5 = "00000000000000000000000000000000" });
             var error = Assert.Throws<AggregateException>(() => DownloadManager.instance.StartTask(task).Wait());
@@ -214,7 +207,7 @@ namespace Program.Tests
             File.WriteAllText(Path.Combine(root, "Versions.json"), "{\"builds\":[{\"name\":\"main\",\"version\":1,\"bundles\":[" +
                 "{\"name\":\"ui\",\"hash\":\"h1\",\"size\":100,\"zipSize\":60,\"zipHash\":\"z1\",\"assets\":[\"ui/a.prefab\"]}," +
                 "{\"name\":\"audio\",\"hash\":\"h2\",\"size\":200}],\"entries\":[],\"packs\":[]}]}");
-            var game = new TestGame(new LauncherConfig { gameId = "g" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = "1.0", defaultInstallPath = NewFolder(), gameClass = GalneNoGameInstance.GAME_CLASS });
+            var game = new TestGame(new LauncherConfig { gameId = "g" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = "1.0", defaultInstallPath = Sdk.NewFolder(), gameClass = GalneNoGameInstance.GAME_CLASS });
 
             var files = game.ResourceFiles("https://cdn.launcher.example/res", "r7");
             Assert.Equal("r7", files.version);
@@ -231,7 +224,7 @@ namespace Program.Tests
         [Fact]
         public void VersionPlanAndFileListMerge()
         {
-            var game = new TestGame(new LauncherConfig { gameId = "g" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = "1.2", gameVersionList = new List<string> { "1.0", "1.1", "1.2" }, defaultInstallPath = NewFolder() });
+            var game = new TestGame(new LauncherConfig { gameId = "g" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = "1.2", gameVersionList = new List<string> { "1.0", "1.1", "1.2" }, defaultInstallPath = Sdk.NewFolder() });
             Assert.Equal(new[] { "1.2", "1.1", "1.0" }, game.VersionPlan());
             var setting = GameSetting.GetSetting(game.id);
 
@@ -245,7 +238,7 @@ namespace Program.Tests
         [Fact]
         public void UnzipReportsItsProgressUpToTheWhole()
         {
-            var folder = NewFolder();
+            var folder = Sdk.NewFolder();
             var zip = Path.Combine(folder, "game.zip");
             using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
             {

@@ -209,7 +209,7 @@ namespace Program.Tests
         public static string Start(JObject config, string rawConfig = null)
         {
             var unused = Server;
-            var dir = Path.Combine(Path.GetTempPath(), "launcher-tests", Guid.NewGuid().ToString("N"));
+            var dir = NewFolder();
             Directory.CreateDirectory(Path.Combine(dir, "config"));
             File.WriteAllText(Path.Combine(dir, "config", "config.json"), rawConfig ?? config.ToString());
             Environment.CurrentDirectory = dir;
@@ -217,6 +217,13 @@ namespace Program.Tests
             EVLELIX.Instance().sdk?.Destroy();
             MyUser.Instance().SetLoginData(null);
             return EVLELIX.Instance().Init();
+        }
+
+        public static string NewFolder()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "launcher-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
         }
 
         /// <summary>The requests the stand-in got after the mark (a count of Requests) on that path.</summary>

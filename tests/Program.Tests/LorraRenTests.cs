@@ -21,8 +21,7 @@ namespace Program.Tests
         public LorraRenTests()
         {
             ApplicationConfig.config.channelSortId = "1_0_1";
-            var folder = Path.Combine(Path.GetTempPath(), "launcher-tests", Guid.NewGuid().ToString("N"));
-            game = new UnityGameInstance(new LauncherConfig { gameId = "jt" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = "1.0", defaultInstallPath = folder });
+            game = new UnityGameInstance(new LauncherConfig { gameId = "jt" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = "1.0", defaultInstallPath = Sdk.NewFolder() });
             GameDepository.RegistGame(game);
             mark = Sdk.Server.Requests.Count;
             var config = Sdk.Config("LORRAREN", "LORRAREN.LORRAREN");
