@@ -127,7 +127,7 @@ namespace SdkBackend
                 request.InputStream.CopyTo(ms);
                 received.Body = ms.ToArray();
             }
-            if ((request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded") && !received.Path.StartsWith("/data"))
+            if ((request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded"))
             {
                 var form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(received.Body));
                 foreach (string key in form.AllKeys.Where(x => x != null))

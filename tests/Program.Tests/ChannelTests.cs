@@ -150,9 +150,9 @@ namespace Program.Tests
             Assert.Equal(account.UserID, (string)service["userInfo"]["userId"]);
             Assert.Equal(13, (int)service["visitChannel"]);
 
-            Sdk.Server.AccountOf("{\"code\":\"dy-minor\"}").Player = new JObject { ["realNameType"] = 2, ["age"] = 12, ["antiAddictType"] = 1, ["juvenilesLimitLoginTime"] = 0 };
+            Sdk.Player("{\"code\":\"dy-minor\"}", 2);
             Assert.Equal((int)EErrorCode.TokenRealNameForAdult, (int)page.Request("CheckDouyuTokenReq", new { code = "dy-minor" })["code"]);
-            Sdk.Server.AccountOf("{\"code\":\"dy-unnamed\"}").Player = new JObject { ["realNameType"] = 0, ["age"] = 0, ["antiAddictType"] = 1, ["juvenilesLimitLoginTime"] = 0 };
+            Sdk.Player("{\"code\":\"dy-unnamed\"}", 0);
             Assert.Equal((int)EErrorCode.TokenNeedRealName, (int)page.Request("CheckDouyuTokenReq", new { code = "dy-unnamed" })["code"]);
 
             var codeLogin = page.Request("LoginCodeReq", new { code = "dy-raw-code" });
@@ -199,9 +199,9 @@ namespace Program.Tests
             Assert.Equal(Sdk.Server.Accounts["fuse-1"].Token, (string)notify["token"]);
 
             Assert.Equal(0, (int)page.Request("CheckTokenTELLETROReq", new { data = "{\"fuse_token\":\"fuse-1\"}" })["code"]);
-            Sdk.Server.AccountOf("{\"fuse_token\":\"fuse-minor\"}").Player = new JObject { ["realNameType"] = 3, ["age"] = 15, ["antiAddictType"] = 1, ["juvenilesLimitLoginTime"] = 0 };
+            Sdk.Player("{\"fuse_token\":\"fuse-minor\"}", 3);
             Assert.Equal((int)EErrorCode.Error_IdCard_No_Adult, (int)page.Request("CheckTokenTELLETROReq", new { data = "{\"fuse_token\":\"fuse-minor\"}" })["code"]);
-            Sdk.Server.AccountOf("{\"fuse_token\":\"fuse-unnamed\"}").Player = new JObject { ["realNameType"] = 0, ["age"] = 0, ["antiAddictType"] = 1, ["juvenilesLimitLoginTime"] = 0 };
+            Sdk.Player("{\"fuse_token\":\"fuse-unnamed\"}", 0);
             Assert.Equal((int)EErrorCode.Error_IdCard_No_Register, (int)page.Request("CheckTokenTELLETROReq", new { data = "{\"fuse_token\":\"fuse-unnamed\"}" })["code"]);
         }
 

@@ -232,16 +232,22 @@ namespace Program.Tests
             return Server.Requests.Skip(mark).Where(x => x.Path == path);
         }
 
-        /// <summary>Logs in through the SDK's token call with a channel login of the account.</summary>
-        public static LoginResultNotify Login(string account, int realNameType = 5, long juvenilesLimitLoginTime = 0)
+        /// <summary>Makes the channel login's player an adult (5), a minor (1..4) or unregistered (0) on the back end.</summary>
+        public static void Player(string channelLogin, int realNameType, long juvenilesLimitLoginTime = 0)
         {
-            Server.AccountOf("{\"code\":\"" + account + "\"}").Player = new JObject
+            Server.AccountOf(channelLogin).Player = new JObject
             {
                 ["realNameType"] = realNameType,
                 ["age"] = realNameType == 5 ? 30 : 12,
                 ["antiAddictType"] = realNameType == 5 ? 0 : 1,
                 ["juvenilesLimitLoginTime"] = juvenilesLimitLoginTime
             };
+        }
+
+        /// <summary>Logs in through the SDK's token call with a channel login of the account.</summary>
+        public static LoginResultNotify Login(string account, int realNameType = 5, long juvenilesLimitLoginTime = 0)
+        {
+            Player("{\"code\":\"" + account + "\"}", realNameType, juvenilesLimitLoginTime);
             return DownloadHelp.SDKGetToken("{\"code\":\"" + account + "\"}").Result;
         }
 

@@ -42,7 +42,7 @@ namespace Program.Tests
         private JObject CheckToken(string user, int realNameType, object extra = null)
         {
             var jtToken = "jt-" + user;
-            Sdk.Server.AccountOf("{\"userid\":\"" + user + "\"}").Player = new JObject { ["realNameType"] = realNameType, ["age"] = realNameType == 5 ? 30 : 12, ["antiAddictType"] = 0, ["juvenilesLimitLoginTime"] = 0 };
+            Sdk.Player("{\"userid\":\"" + user + "\"}", realNameType);
             var data = JObject.FromObject(new
             {
                 userid = user,
