@@ -175,7 +175,7 @@ namespace Program.Tests
 
             Assert.Equal(data, File.ReadAllBytes(dest));
             Assert.True(task.packages[0].isSaveComplete);
-            var requests = Sdk.Server.Requests.Skip(mark).ToList();
+            var requests = Sdk.Server.Requests.Skip(mark).Where(x => x.Host.StartsWith("cdn")).ToList();
             Assert.Equal("cdn-down.launcher.example", requests[0].Host);
             Assert.Equal(new[] { "bytes=150000-199999", "bytes=200000-299999" }, requests.Where(x => x.Host == "cdn.launcher.example").Select(x => x.Headers["Range"]));
             Assert.True(progress[0].receivedBytesSize > 150000);

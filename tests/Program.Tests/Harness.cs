@@ -180,6 +180,12 @@ namespace Program.Tests
                 "https://hwsdkapi.gamepub.example", "https://dmptest.gamepub.example", "https://dmp.gamepub.example",
                 ApplicationConfig.config.cdn, "https://cdn-down.launcher.example", ApplicationConfig.config.middlePlatformUrl);
             s.CdnRoot = Path.Combine(Path.GetTempPath(), "launcher-tests", "cdn");
+            // the stand-in's user ids start again each run: the saved player data of an earlier run goes
+            var prefs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SDKDownLoad.DownLoadPlayerPrefFile.fileName);
+            if (File.Exists(prefs))
+            {
+                File.Delete(prefs);
+            }
             return s;
         });
 
