@@ -42,7 +42,6 @@ namespace GameLibLitJson
         public JsonData(string value) { Set(JsonType.String, value); }
 
         public bool IsObject => type == JsonType.Object;
-        public bool IsArray => type == JsonType.Array;
         public bool IsString => type == JsonType.String;
 
         public JsonData this[string key]

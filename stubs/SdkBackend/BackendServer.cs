@@ -86,11 +86,6 @@ namespace SdkBackend
             }
         }
 
-        public IEnumerable<Received> Seen(string path)
-        {
-            return Requests.Where(x => x.Path == path);
-        }
-
         private void Loop()
         {
             while (listener.IsListening)

@@ -17,19 +17,8 @@ namespace Star.StarDownloader
 
         public event EventHandler<DownloadProgressChangedEventArgs> downloadProgressChanged;
 
-        private volatile bool m_cancel;
-
-        /// <summary>
-        /// 取消正在进行的任务，StartTask 抛出 UserCancelException
-        /// </summary>
-        public void Cancel()
-        {
-            m_cancel = true;
-        }
-
         public Task StartTask(DownloadTask task)
         {
-            m_cancel = false;
             return Task.Run(() => Run(task));
         }
 
@@ -81,10 +70,6 @@ namespace Star.StarDownloader
                                 int n;
                                 while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
                                 {
-                                    if (m_cancel)
-                                    {
-                                        throw new UserCancelException();
-                                    }
                                     file.Write(buffer, 0, n);
                                     package.saveProgress = (double)file.Length / Math.Max(package.totalFileSize, 1);
                                     onReceived(n);

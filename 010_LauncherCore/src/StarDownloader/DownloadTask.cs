@@ -109,6 +109,9 @@ namespace Star.StarDownloader
         }
     }
 
+    /// <summary>
+    /// 用户取消下载，UnityGameInstance 捕获；页面目前没有取消请求
+    /// </summary>
     public class UserCancelException : Exception
     {
         public UserCancelException() : base("user cancel")
