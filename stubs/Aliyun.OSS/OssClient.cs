@@ -18,11 +18,6 @@ namespace Aliyun.OSS
         public string ContentType { get; set; }
     }
 
-    public class PutObjectResult
-    {
-        public string ETag { get; set; }
-    }
-
     public class OssClient
     {
         private readonly string endpoint;
@@ -43,12 +38,12 @@ namespace Aliyun.OSS
             return task;
         }
 
-        public PutObjectResult EndPutObject(IAsyncResult asyncResult)
+        public void EndPutObject(IAsyncResult asyncResult)
         {
-            return ((Task<PutObjectResult>)asyncResult).GetAwaiter().GetResult();
+            ((Task)asyncResult).GetAwaiter().GetResult();
         }
 
-        private PutObjectResult PutObject(string bucketName, string key, byte[] body, ObjectMetadata metadata)
+        private void PutObject(string bucketName, string key, byte[] body, ObjectMetadata metadata)
         {
             var credentials = credentialsProvider.GetCredentials();
             var request = (HttpWebRequest)WebRequest.Create(endpoint + "/" + bucketName + "/" + key);
@@ -67,10 +62,7 @@ namespace Aliyun.OSS
                 {
                     stream.Write(body, 0, body.Length);
                 }
-                using (var response = (HttpWebResponse)request.GetResponse())
-                {
-                    return new PutObjectResult { ETag = response.Headers["ETag"] };
-                }
+                request.GetResponse().Dispose();
             }
             catch (WebException e)
             {

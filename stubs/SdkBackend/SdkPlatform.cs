@@ -147,7 +147,7 @@ namespace SdkBackend
                     return new Response(403, "InvalidAccessKeyId");
                 }
                 Objects[r.Path.TrimStart('/')] = r.Body;
-                return new Response(200, "") { Headers = { ["ETag"] = Md5(Encoding.UTF8.GetString(r.Body)) } };
+                return new Response(200, "");
             }
             return null;
         }
