@@ -1,6 +1,6 @@
 // Stand-in for the SDK's back-end services, which this machine cannot reach: one plain HTTP server on
 // 127.0.0.1 (a free port). The hosts the code names are pointed at it with WebRequest.RegisterPrefix,
-// so no URL in the code changes; the original host travels in the X-Original-Host header.
+// so no URL in the code changes; the original host travels as the first segment of the redirected path.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -80,9 +80,7 @@ namespace SdkBackend
         {
             public WebRequest Create(Uri uri)
             {
-                var request = (HttpWebRequest)WebRequest.CreateDefault(new Uri(s_current.BaseUrl + uri.PathAndQuery));
-                request.Headers["X-Original-Host"] = uri.Host;
-                return request;
+                return WebRequest.CreateDefault(new Uri(s_current.BaseUrl + "/" + uri.Host + uri.PathAndQuery));
             }
         }
 
@@ -106,11 +104,12 @@ namespace SdkBackend
         private void Serve(HttpListenerContext context)
         {
             var request = context.Request;
+            var cut = request.Url.AbsolutePath.IndexOf('/', 1);
             var received = new Received
             {
                 Method = request.HttpMethod,
-                Host = request.Headers["X-Original-Host"] ?? request.Url.Host,
-                Path = request.Url.AbsolutePath,
+                Host = request.Url.AbsolutePath.Substring(1, cut - 1),
+                Path = request.Url.AbsolutePath.Substring(cut),
                 Query = request.Url.Query
             };
             foreach (string key in request.Headers.AllKeys)
