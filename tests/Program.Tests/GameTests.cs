@@ -81,6 +81,10 @@ namespace Program.Tests
             var last = page.WaitFor(m => (string)m["name"] == "ProgressChangeNotify" && (long)m["data"]["current"] == 3)["data"];
             Assert.Equal((int)ProgressChangeNotify.EProgressType.MoveGame, (int)last["type"]);
             Assert.Equal(3, (long)last["total"]);
+            var inner = Path.Combine(dest, "inner");
+            Assert.Equal(0, (int)page.Request("MoveGameReq", new { destFolder = inner })["code"]);
+            Assert.Equal("aaa", File.ReadAllText(Path.Combine(inner, "data", "a.bin")));
+            Assert.False(Directory.Exists(Path.Combine(dest, "data")));
 
             var busy = Sdk.NewFolder();
             File.WriteAllText(Path.Combine(busy, "other.txt"), "x");
@@ -219,6 +223,16 @@ namespace Program.Tests
             Assert.Equal("H1", ui.uncompressHash);
             Assert.Equal(ECompressType.None, files.data.Single(x => x.name == "Bundles/h2.bundle").compressType);
             Assert.Contains(files.data, x => x.name == "versions_vres_abc.bundle");
+        }
+
+        [Fact]
+        public void MiddlePlatformPatchIsAnsweredForTheChannel()
+        {
+            Sdk.Server.Patches["1_0_mp"] = JObject.FromObject(new { versionId = "r9", content = new { cdn_url = "https://a.example/rel_1", is_auto_update = "0", game_version = "2.0" } });
+            var resp = MiddlePlatformPostSystem.SendMiddlePlatformPatchPost("1_0_mp").Result;
+            Assert.Equal(200, resp.code);
+            Assert.Equal("r9", resp.data.versionId);
+            Assert.Equal("2.0", resp.data.content["game_version"]);
         }
 
         [Fact]

@@ -20,7 +20,14 @@ namespace Star.LauncherCore.PublishTool
                 File.Move(file, target);
                 onMoved?.Invoke(target);
             }
-            Directory.Delete(root, true);
+            // 只删除移空的目录（目标可能在源目录内）
+            foreach (var dir in Directory.GetDirectories(root, "*", SearchOption.AllDirectories).Append(root).OrderByDescending(x => x.Length))
+            {
+                if (!Directory.EnumerateFileSystemEntries(dir).Any())
+                {
+                    Directory.Delete(dir);
+                }
+            }
         }
 
         /// <summary>
