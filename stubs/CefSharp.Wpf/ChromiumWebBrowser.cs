@@ -52,7 +52,7 @@ namespace CefSharp.Wpf
 
         Task<JavascriptResponse> IFrame.EvaluateScriptAsync(string script)
         {
-            return Task.FromResult(new JavascriptResponse { Success = false, Message = "no renderer" });
+            return Task.FromResult(new JavascriptResponse());
         }
 
         public void Dispose()

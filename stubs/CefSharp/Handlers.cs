@@ -8,8 +8,7 @@ namespace CefSharp
     public enum FilterStatus
     {
         NeedMoreData,
-        Done,
-        Error
+        Done
     }
 
     public interface IResponseFilter : IDisposable
@@ -31,13 +30,11 @@ namespace CefSharp
 
     public enum CefMenuCommand
     {
-        NotFound = -1
     }
 
     [Flags]
     public enum CefEventFlags
     {
-        None = 0
     }
 
     public interface IContextMenuParams
@@ -68,7 +65,6 @@ namespace CefSharp
     [Flags]
     public enum DragOperationsMask : uint
     {
-        None = 0
     }
 
     public struct DraggableRegion

@@ -25,17 +25,11 @@ namespace CefSharp
 
     public class JavascriptResponse
     {
-        public bool Success { get; set; }
-        public string Message { get; set; }
-        public object Result { get; set; }
     }
 
     public enum ResourceType
     {
-        MainFrame,
-        SubFrame,
-        Script,
-        Other
+        MainFrame
     }
 
     public interface IRequest

@@ -23,8 +23,6 @@ namespace SdkBackend
         /// <summary>Whether U8 orders carry the channel's pay sign in their extension.</summary>
         public bool OrderSign = true;
         public readonly ConcurrentQueue<JObject> Conversions = new ConcurrentQueue<JObject>();
-        /// <summary>Hours a JT minor may not play, "start-end".</summary>
-        public string MinorNonGameHours = "0-24";
 
         private Response HandleChannels(Received r)
         {

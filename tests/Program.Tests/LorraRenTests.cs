@@ -49,7 +49,7 @@ namespace Program.Tests
                 timestamp = "1700000000",
                 sign = "jt-sign",
                 token = jtToken,
-                sdkData = JsonConvert.SerializeObject(new { needRealName = true, realNameStatus = "1", minorAntiAddictionTime = Sdk.Server.MinorNonGameHours, birthday = 0 }),
+                sdkData = JsonConvert.SerializeObject(new { needRealName = true, realNameStatus = "1", minorAntiAddictionTime = "0-24", birthday = 0 }),
                 kf_url = "https://kf.example/?d=",
                 kf_game_id = 9
             });

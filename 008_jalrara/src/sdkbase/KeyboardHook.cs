@@ -36,10 +36,6 @@ namespace SDKBase
 
         public void Start()
         {
-            if (hHook != IntPtr.Zero)
-            {
-                return;
-            }
             //保存委托，防止被回收
             hookProc = KeyboardHookProc;
             hHook = SetWindowsHookEx(WH_KEYBOARD_LL, hookProc, GetModuleHandle(Process.GetCurrentProcess().MainModule.ModuleName), 0);

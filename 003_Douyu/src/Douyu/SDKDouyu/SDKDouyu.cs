@@ -46,6 +46,7 @@ namespace SDKDouyu
                 Task.Run(async () =>
                 {
                     LoginResultNotify resultNotify = await DownloadHelp.SDKGetToken(loginJson.ToJson());
+                    resultNotify.code = EErrorCode.TokenSuccess;
                     await Star.LauncherCore.APIService.Notify(resultNotify);
                     Star.LauncherCore.Singleton<Star.LauncherCore.MessageDispatcher>.Instance().SendMessage("CloseLoginWin", "");
 

@@ -56,7 +56,7 @@ namespace SDKBase
 
         public static string JTPayKey = "";
         public static string JTInitKey = "";
-        public static string ConfigKey = "YOUR_CONFIG_KEY";
+        public static string ConfigKey = "";
         public static string GMPayAesKey = "";
 
         private const string JTTestPayUrl = "https://sdktest.sdkplatform.example";

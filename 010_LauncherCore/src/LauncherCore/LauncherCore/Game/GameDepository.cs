@@ -1,5 +1,3 @@
-using System;
-
 namespace Star.LauncherCore
 {
     /// <summary>
@@ -18,11 +16,10 @@ namespace Star.LauncherCore
         }
 
         /// <summary>
-        /// 注册游戏，替换之前的游戏时释放它
+        /// 注册游戏
         /// </summary>
         public static void RegistGame(IGame game)
         {
-            (s_default as IDisposable)?.Dispose();
             s_default = game;
         }
 

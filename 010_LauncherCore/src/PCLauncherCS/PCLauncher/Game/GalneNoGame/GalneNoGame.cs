@@ -9,7 +9,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using velratia;
+using xasset = velratia;
 
 namespace Star.LauncherCore.Game.GalneNoGame
 {
@@ -54,7 +54,7 @@ namespace Star.LauncherCore.Game.GalneNoGame
             var dataFolder = Path.Combine(saveFolder, "zero_PC_Data");
             var dataCacheFolder = dataFolder + "/DataCache";
             var assetsRemoteFolder = cdn + "/Windows/Assets/" + m_resourceVersion;
-            var fileListUrl = assetsRemoteFolder + "/" + velratia.UpdateInfo.Filename;
+            var fileListUrl = assetsRemoteFolder + "/" + xasset.UpdateInfo.Filename;
 
             var webClient = new WebClient();
 
@@ -64,15 +64,15 @@ namespace Star.LauncherCore.Game.GalneNoGame
             }
             //下载FileList
             Logger.Info("downloadFile:" + fileListUrl);
-            webClient.DownloadFile(fileListUrl, dataCacheFolder + "/" + velratia.UpdateInfo.Filename);
-            velratia.Assets.Initialize(dataFolder);
+            webClient.DownloadFile(fileListUrl, dataCacheFolder + "/" + xasset.UpdateInfo.Filename);
+            xasset.Assets.Initialize(dataFolder);
 
 
-            var versionsJson = webClient.DownloadString(assetsRemoteFolder + "/" + velratia.Versions.Filename);
+            var versionsJson = webClient.DownloadString(assetsRemoteFolder + "/" + xasset.Versions.Filename);
 
-            velratia.Assets.LoadVersions(versionsJson);
+            xasset.Assets.LoadVersions(versionsJson);
 
-            var versionFiles = velratia.Assets.GetVersionFiles(out var _);
+            var versionFiles = xasset.Assets.GetVersionFiles(out var _);
             var result = new GalneNoFileList();
             var files = new List<GalneNoFile>();
             var inSet = new HashSet<string>();
