@@ -45,7 +45,7 @@ namespace Program.Tests
 
     public class GameTests
     {
-        /// <summary>Registers a game the way UpgradeManager.Init does; an installed one has its exe, data and files.lst.</summary>
+        /// <summary>Registers a game the way UpgradeManager.Init does, ending the one before; an installed one has its exe, data and files.lst.</summary>
         private static IGame Game(bool installed, string version = "1.0")
         {
             var folder = Sdk.NewFolder();
@@ -63,6 +63,7 @@ namespace Program.Tests
                 setting.Save();
             }
             var game = GameFactory.CreateGame(config);
+            (GameDepository.GetDefault() as IDisposable)?.Dispose();
             GameDepository.RegistGame(game);
             return game;
         }

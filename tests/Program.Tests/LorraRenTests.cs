@@ -36,6 +36,7 @@ namespace Program.Tests
             ApplicationConfig.config.channelSortId = sortId;
             HttpLogic.isScanLogin = false;
             JTRealNameLogic.Destroy();
+            game.Dispose();
         }
 
         /// <summary>The page's check with its JT login: the JT user, its token and real-name data.</summary>
