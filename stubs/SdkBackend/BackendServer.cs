@@ -104,12 +104,14 @@ namespace SdkBackend
         private void Serve(HttpListenerContext context)
         {
             var request = context.Request;
-            var cut = request.Url.AbsolutePath.IndexOf('/', 1);
+            // /host/path
+            var path = request.Url.AbsolutePath;
+            var cut = path.IndexOf('/', 1);
             var received = new Received
             {
                 Method = request.HttpMethod,
-                Host = request.Url.AbsolutePath.Substring(1, cut - 1),
-                Path = request.Url.AbsolutePath.Substring(cut),
+                Host = path.Substring(1, cut - 1),
+                Path = path.Substring(cut),
                 Query = request.Url.Query
             };
             foreach (string key in request.Headers.AllKeys)
