@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Star.LauncherCore;
@@ -40,6 +41,18 @@ namespace Program.Tests
         {
             m_resourceVersion = resourceVersion;
             return LoadRemoteResourceFileList(cdn);
+        }
+
+        /// <summary>The launcher's config comes from UpgradeManager, which needs WPF: the test's own config stands.</summary>
+        public override Task<LauncherConfig> GetConfig()
+        {
+            return Task.FromResult(m_config);
+        }
+
+        /// <summary>The repair a full update runs after its setup.</summary>
+        public Task<ERepaireResult> RepairFromTheSavedLists()
+        {
+            return Repaire(false);
         }
     }
 
@@ -224,6 +237,56 @@ namespace Program.Tests
             Assert.Equal("H1", ui.uncompressHash);
             Assert.Equal(ECompressType.None, files.data.Single(x => x.name == "Bundles/h2.bundle").compressType);
             Assert.Contains(files.data, x => x.name == "versions_vres_abc.bundle");
+        }
+
+        [Fact]
+        public void RepairFromTheSavedListsFetchesNothingTheyHold()
+        {
+            var page = new Page();
+            var res = Path.Combine(Sdk.Server.CdnRoot, "res", "Windows", "Assets", "r8");
+            Directory.CreateDirectory(res);
+            File.WriteAllText(Path.Combine(res, "updateinfo.json"), "{\"timestamp\":1,\"resVersion\":{\"name\":\"res\",\"hash\":\"abc\",\"size\":12}}");
+            File.WriteAllText(Path.Combine(res, "Versions.json"), "{\"builds\":[{\"name\":\"main\",\"version\":1,\"bundles\":[" +
+                "{\"name\":\"ui\",\"hash\":\"h1\",\"size\":100,\"zipSize\":60,\"zipHash\":\"z1\"},{\"name\":\"audio\",\"hash\":\"h2\",\"size\":200}],\"entries\":[],\"packs\":[]}]}");
+            var exe = new VersionFile { fileName = "zgame.exe", md5 = "E1", fileSize = 3 };
+            var gameVersion = "r" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(Path.Combine(Sdk.Server.CdnRoot, "pc", "Game"));
+            File.WriteAllText(Path.Combine(Sdk.Server.CdnRoot, "pc", "Game", "filelst_" + gameVersion + ".json"), JsonConvert.SerializeObject(new GameVersionConfig { version = gameVersion, files = new[] { exe } }));
+            Sdk.Server.Patches["1_0_repair"] = JObject.FromObject(new { versionId = "r8", content = new { cdn_url = "https://cdn.launcher.example/res", is_auto_update = "0", game_version = gameVersion } });
+
+            var folder = Sdk.NewFolder();
+            var config = new LauncherConfig { gameId = "g" + Guid.NewGuid().ToString("N"), exePath = "zgame.exe", gameVersion = gameVersion, defaultInstallPath = folder, cdn = ApplicationConfig.config.cdn, channelSortId = "1_0_repair", gameClass = GalneNoGameInstance.GAME_CLASS };
+            File.WriteAllText(Path.Combine(folder, "zgame.exe"), "exe");
+            File.WriteAllText(Path.Combine(folder, "files.lst"), JsonConvert.SerializeObject(new FileList { version = gameVersion, files = { exe } }));
+            var setting = GameSetting.GetSetting(config.gameId);
+            setting.saveFolder = folder;
+            setting.version = gameVersion;
+            setting.gameState = EGameState.Installed;
+            setting.Save();
+            var game = new TestGame(config);
+            // installed as the last repair left it: its resources unpacked and their list saved
+            var resources = game.ResourceFiles("https://cdn.launcher.example/res", "r8");
+            foreach (var file in resources.data)
+            {
+                var path = Path.Combine(folder, "zero_PC_Data", "DataCache", file.uncompressName);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, file.uncompressName);
+            }
+            File.WriteAllText(Path.Combine(folder, "zero_PC_Data", "DataCache", "flist.json"), JsonConvert.SerializeObject(resources));
+            try
+            {
+                Assert.Equal(ERepaireResult.NotRequireRepair, game.RepairFromTheSavedLists().Result);
+            }
+            finally
+            {
+                game.Dispose();
+            }
+        }
+
+        [Fact]
+        public void UninstallEntryLookupWithoutTheUninstallKeyFindsNone()
+        {
+            Assert.Equal("", AppUtils.GetProductCode("Test"));
         }
 
         [Fact]

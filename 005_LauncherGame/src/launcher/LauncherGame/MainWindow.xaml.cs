@@ -351,7 +351,7 @@ namespace Star.Launcher
                 else
                 {
                     MessageDispatcher.Instance().SendMessage("CloseDownLoad", "");
-                    Task.Run(() => { Thread.Sleep(100); });
+                    Task.Run(() => { Thread.Sleep(100); }).Wait();
 
                     Application.Current.Shutdown();
                 }
@@ -370,7 +370,6 @@ namespace Star.Launcher
                 settings.Locale = "zh-CN";
                 settings.CefCommandLineArgs.Add("enable-smooth-scrolling", "1");
                 settings.CefCommandLineArgs.Add("enable-overlay-scrollbar", "1");
-                settings.CefCommandLineArgs.Add("--disable-web-security", "");
                 settings.CefCommandLineArgs.Add("disable-gpu", "1");
                 Cef.Initialize(settings);
             }
@@ -521,7 +520,7 @@ namespace Star.Launcher
             }
             catch (Exception)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
             }
         }
 
@@ -747,16 +746,19 @@ namespace Star.Launcher
                                 tmpFile.Delete();
                             }
                         }
-                        System.Windows.Clipboard.SetText(AppUtils.GetLauncherUid());
+                        // 剪切板只能在界面线程(STA)上设置，上传完成后回到这里的已是线程池线程
+                        Dispatcher.Invoke(() => System.Windows.Clipboard.SetText(AppUtils.GetLauncherUid()));
                         System.Windows.MessageBox.Show("上传成功，uuid已复制到剪切板。");
                     }
                     else
                     {
+                        isSend = false;
                         MessageBox.Show("上传失败，日志不存在");
                     }
                 }
                 catch (Exception ex)
                 {
+                    isSend = false;
                     System.Windows.MessageBox.Show("上传失败，" + ex.Message);
                 }
             }));

@@ -62,7 +62,7 @@ namespace Star.LauncherCore
         {
             float currProgress = (float)current / total;
 
-            if (System.Environment.TickCount - m_lastNotifProgressTime != 0 || currProgress >= 1)
+            if (System.Environment.TickCount - m_lastNotifProgressTime > 1000 || currProgress >= 1)
             {
                 var notify = new ProgressChangeNotify
                 {

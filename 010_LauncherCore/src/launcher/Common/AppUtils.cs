@@ -281,6 +281,7 @@ namespace Star.LauncherCore {
             return GetRegitryKey(LAUNCHER_UID_KEY + productId, "exeName", "Unknow", true);
         }
 
+        private static string m_launcherUid = "";
         public static string GetLauncherUid() {
             string productId = ApplicationConfig.config.productCode;
             string regKey = LAUNCHER_UID_KEY + productId;
@@ -290,9 +291,14 @@ namespace Star.LauncherCore {
 
             if (launcherUid == "Unknow")
             {
-                launcherUid = Guid.NewGuid().ToString();
+                // 没有管理员权限时写不进注册表，本次运行沿用同一个新生成的 uid，而不是占位的 "Unknow"
+                if (string.IsNullOrEmpty(m_launcherUid))
+                {
+                    m_launcherUid = Guid.NewGuid().ToString();
+                }
+                launcherUid = m_launcherUid;
                 SetRegisitValue(regKey, "launcherUid", launcherUid);
-                launcherUid = GetRegitryKey(regKey, "launcherUid");
+                launcherUid = GetRegitryKey(regKey, "launcherUid", launcherUid);
             }
 
             return launcherUid;
@@ -351,9 +357,11 @@ namespace Star.LauncherCore {
             string path32 = "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
 
             RegistryKey rkLocalMachine = Registry.LocalMachine;
-            RegistryKey rkLocal = rkLocalMachine.OpenSubKey(path, true);
+            RegistryKey rkLocal = rkLocalMachine.OpenSubKey(path);
             if(rkLocal == null)
-                rkLocal = rkLocalMachine.OpenSubKey(path32, true);
+                rkLocal = rkLocalMachine.OpenSubKey(path32);
+            if(rkLocal == null)
+                return strProductCode;
             //遍历子节点
             foreach(string child in rkLocal.GetSubKeyNames()) {
                 //过滤GUID，否则产品将无法卸载
@@ -366,7 +374,9 @@ namespace Star.LauncherCore {
                 string Name = app.GetValue("DisplayName") == null ? string.Empty : app.GetValue("DisplayName").ToString(); 
                 if (Name.StartsWith(productName))
                     strProductCode = child;
+                app.Close();
             }
+            rkLocal.Close();
             return strProductCode;
         }
 
@@ -421,8 +431,8 @@ namespace Star.LauncherCore {
                 if(rkLocal != null && rkLocal.GetValue(keyName) != null)
                 {
                     rkLocal.DeleteValue(keyName);
-                    rkLocal.Close();
                 }
+                rkLocal?.Close();
                
             }
             catch (Exception ex)

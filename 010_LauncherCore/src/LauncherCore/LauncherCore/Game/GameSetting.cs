@@ -28,7 +28,12 @@ namespace Star.LauncherCore.Setting
             {
                 if (File.Exists(path))
                 {
-                    return JsonConvert.DeserializeObject<GameSetting>(File.ReadAllText(path));
+                    // 空文件(保存被打断)反序列化得到 null，按没有设置处理
+                    var setting = JsonConvert.DeserializeObject<GameSetting>(File.ReadAllText(path));
+                    if (setting != null)
+                    {
+                        return setting;
+                    }
                 }
             }
             catch (Exception e)

@@ -288,7 +288,7 @@ namespace Star.LauncherCore
             }
             catch (Exception e)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 Logger.Exception(e, "LoadRemoteFileList");
                 throw new ErrorCodeException(EErrorCode.DowloandFail);
             }
@@ -329,29 +329,29 @@ namespace Star.LauncherCore
                 {
                     if (e.HResult == -2147024857 || e.HResult == -2147024784)
                     {
-                        Debugger.Break();
+                        if (Debugger.IsAttached) Debugger.Break();
                         Logger.Exception(e, "Setup diskFUll:");
                         throw new ErrorCodeException(EErrorCode.GameHotterError);
                     }
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "Setup");
                     throw new ErrorCodeException(EErrorCode.DownLoaderIOError);
                 }
                 catch (FileVerifyException e)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "Setup FileVerifyException");
                     throw new ErrorCodeException(EErrorCode.GameDownLoaderMD5Error);
                 }
                 catch (ErrorCodeException errorCodeExp)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(errorCodeExp, "Setup ErrorCodeException");
                     throw errorCodeExp;
                 }
                 catch (Exception e)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "Setup Exception");
                     throw new ErrorCodeException(EErrorCode.DowloandFail);
                 }
@@ -380,29 +380,29 @@ namespace Star.LauncherCore
                 {
                     if (e.HResult == -2147024857 || e.HResult == -2147024784)
                     {
-                        Debugger.Break();
+                        if (Debugger.IsAttached) Debugger.Break();
                         Logger.Exception(e, "Setup diskFull");
                         throw new ErrorCodeException(EErrorCode.GameHotterError);
                     }
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "Setup");
                     throw new ErrorCodeException(EErrorCode.DownLoaderIOError);
                 }
                 catch (FileVerifyException e)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "FileVerifyException");
                     throw new ErrorCodeException(EErrorCode.GameDownLoaderMD5Error);
                 }
                 catch (ErrorCodeException errorCodeExp)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(errorCodeExp, "Setup ErrorCodeException");
                     throw errorCodeExp;
                 }
                 catch (Exception e)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "Setup Exception");
                     throw new ErrorCodeException(EErrorCode.DowloandFail);
                 }
@@ -414,7 +414,7 @@ namespace Star.LauncherCore
                 }
                 catch (ErrorCodeException errorCodeExp)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(errorCodeExp, "");
                     throw errorCodeExp;
                 }
@@ -422,23 +422,23 @@ namespace Star.LauncherCore
                 {
                     if (e.HResult == -2147024857 || e.HResult == -2147024784)
                     {
-                        Debugger.Break();
+                        if (Debugger.IsAttached) Debugger.Break();
                         Logger.Exception(e, "");
                         throw new ErrorCodeException(EErrorCode.GameSetupOutOfSpace);
                     }
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "");
                     throw new ErrorCodeException(EErrorCode.DownLoaderIOError);
                 }
                 catch (InvalidCredentialException e)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "");
                     throw new ErrorCodeException(EErrorCode.GameSetupInsufficientPermissions);
                 }
                 catch (AuthenticationException e)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "");
                     throw new ErrorCodeException(EErrorCode.GameSetupInsufficientPermissions);
                 }
@@ -447,7 +447,7 @@ namespace Star.LauncherCore
                     m_setting.gameState = EGameState.Downloading;
                     SaveSetting();
                     NotifyState();
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     Logger.Exception(e, "");
 
                     throw new ErrorCodeException(EErrorCode.SetupGameFail);
@@ -785,9 +785,22 @@ namespace Star.LauncherCore
                     };
                     process.ErrorDataReceived += (object sender, DataReceivedEventArgs e) =>
                     {
+                        // 流结束时 Data 为 null，不是错误输出
+                        if (e.Data == null) return;
                         Logger.Error(e.Data);
-                        process.Kill();
+                        try
+                        {
+                            process.Kill();
+                        }
+                        catch (Exception exp)
+                        {
+                            // 脚本可能已经自己退出
+                            Logger.Exception(exp, "RunInstallScript");
+                        }
                     };
+                    // 读出输出与错误，否则管道写满后脚本会一直阻塞
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
 
                     foreach (var line in scriptLines)
                     {
@@ -1127,7 +1140,10 @@ namespace Star.LauncherCore
                     long current = 0;
                     m_remoteConfig.files.AsParallel().ForAll(versionFile =>
                     {
-                        DispatchProgressNoti(ProgressChangeNotify.EProgressType.RepairCheckGame, ++current, total);
+                        lock (lockedObj)
+                        {
+                            DispatchProgressNoti(ProgressChangeNotify.EProgressType.RepairCheckGame, ++current, total);
+                        }
 
                         bool needDownLoad = false;
                         var localFilename = Path.Combine(saveFolder, versionFile.fileName);
@@ -1183,7 +1199,10 @@ namespace Star.LauncherCore
                     long current = 0;
                     remoteCfgFile.AsParallel().ForAll(versionFile =>
                     {
-                        DispatchProgressNoti(ProgressChangeNotify.EProgressType.RepairCheckGame, ++current, total);
+                        lock (lockedObj)
+                        {
+                            DispatchProgressNoti(ProgressChangeNotify.EProgressType.RepairCheckGame, ++current, total);
+                        }
 
                         bool needDownLoad = false;
                         var localFilename = Path.Combine(saveFolder, versionFile.fileName);

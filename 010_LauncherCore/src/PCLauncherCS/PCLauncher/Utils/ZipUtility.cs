@@ -16,9 +16,14 @@ namespace Star.LauncherCore
             {
                 long total = archive.Entries.Sum(x => x.Length);
                 long current = 0;
+                var root = Path.GetFullPath(directory + "/");
                 foreach (var entry in archive.Entries)
                 {
-                    var path = Path.Combine(directory, entry.FullName);
+                    var path = Path.GetFullPath(Path.Combine(directory, entry.FullName));
+                    if (!path.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new IOException("解压路径超出目录:" + entry.FullName);
+                    }
                     if (string.IsNullOrEmpty(entry.Name))
                     {
                         Directory.CreateDirectory(path);

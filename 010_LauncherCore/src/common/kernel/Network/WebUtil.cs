@@ -34,7 +34,7 @@ namespace Star.LauncherCore {
                         client.Timeout = 15000;
                         client.Encoding = Encoding.UTF8;
                         client.Proxy = null;
-                        string json = client.DownloadString(url);
+                        string json = await client.DownloadStringTaskAsync(new Uri(url));
                         return JsonConvert.DeserializeObject<T>(json);
                     }
                 }
@@ -48,7 +48,7 @@ namespace Star.LauncherCore {
                 }
             }
 
-            throw lastExp;
+            throw lastExp ?? new ArgumentException("cdn 列表为空:" + cdnList, nameof(cdnList));
         }
 
         public class WebClientWithTimeout : WebClient {

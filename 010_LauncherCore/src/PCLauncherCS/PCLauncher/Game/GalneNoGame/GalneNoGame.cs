@@ -274,8 +274,8 @@ namespace Star.LauncherCore.Game.GalneNoGame
                         {
                             if (m_localResouceFileList != null)
                             {
-                                var localfile = m_localResouceFileList.data.FirstOrDefault(x => x.name == resourceFile.uncompressName);
-                                if (localfile == null || localfile.hash != resourceFile.uncompressHash)
+                                var localfile = m_localResouceFileList.data.FirstOrDefault(x => x.uncompressName == resourceFile.uncompressName);
+                                if (localfile == null || localfile.uncompressHash != resourceFile.uncompressHash)
                                 {
                                     reason = "文件错误或者需要更新";
                                     needDownload = true;
@@ -425,6 +425,10 @@ namespace Star.LauncherCore.Game.GalneNoGame
             {
                 Logger.Exception(webExp);
                 throw new ErrorCodeException(EErrorCode.DownloadWebError);
+            }
+            catch (ErrorCodeException)
+            {
+                throw;
             }
             catch (Exception e)
             {
