@@ -42,6 +42,10 @@ namespace Program.Tests
             Assert.IsType<SDKFeihuo.SDKFeihuo>(EVLELIX.Instance().sdk);
             Assert.Equal("1_0_111", EVLELIX.Instance().GetChannelSortID());
             Assert.Equal(3112, EVLELIX.Instance().GetChannelID());
+
+            args["channelSortId"] = "1_0_999";
+            Assert.Equal("", (string)new Page().Request("SDKInitReq", new { args = args.ToString() })["sdkName"]);
+            Assert.Null(EVLELIX.Instance().sdk);
         }
     }
 }

@@ -199,6 +199,35 @@ namespace Program.Tests
             Assert.True(result.isSuccess, result.errorMsg);
             Assert.Equal("RALRONOR/User_uid42/upload-test.log", result.extra);
             Assert.Equal("launcher log line", Encoding.UTF8.GetString(Sdk.Server.Objects["galneno-logcat/RALRONOR/User_uid42/upload-test.log"]));
+
+            Sdk.Server.PayKey = "rotated";
+            try
+            {
+                Assert.Null(HttpLogic.GetSLSToken().Result);
+            }
+            finally
+            {
+                Sdk.Server.PayKey = Sdk.PayKey;
+            }
+        }
+
+        [Fact]
+        public void FirstTimeMarksAndConditionTimeoutsKeepTheirWord()
+        {
+            EVLELIX.Instance().SetNoFirst("first-login");
+            Assert.False(EVLELIX.Instance().CheckFirst("first-login"));
+            EVLELIX.Instance().SetFirst("first-login");
+            Assert.True(EVLELIX.Instance().CheckFirst("first-login"));
+
+            var conditions = new ConditionManager("config", "token");
+            conditions.SetTimeout(1);
+            var timedOut = new ManualResetEventSlim();
+            var completed = false;
+            conditions.OnTimeOut += () => timedOut.Set();
+            conditions.OnComplete += () => completed = true;
+            conditions.ConditionComplete("config");
+            Assert.True(timedOut.Wait(5000));
+            Assert.False(completed);
         }
     }
 }

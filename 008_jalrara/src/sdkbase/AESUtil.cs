@@ -55,7 +55,13 @@ namespace SDKBase
             try
             {
                 byte[] tmp = new byte[EncryptedData.Length + 32];
-                int len = cryptoStream.Read(tmp, 0, EncryptedData.Length + 32);
+                // 一次 Read 可能只读出一部分，读到流结束为止
+                int len = 0;
+                int read;
+                while ((read = cryptoStream.Read(tmp, len, tmp.Length - len)) > 0)
+                {
+                    len += read;
+                }
                 byte[] ret = new byte[len];
                 Array.Copy(tmp, 0, ret, 0, len);
                 return Encoding.UTF8.GetString(ret);

@@ -559,8 +559,13 @@ namespace SDKBase
             try
             {
                 string processName = Process.GetCurrentProcess().ProcessName;
-                PerformanceCounter performanceCounter = new PerformanceCounter("Process", "% Processor Time", processName);
-                return performanceCounter.NextValue();
+                using (PerformanceCounter performanceCounter = new PerformanceCounter("Process", "% Processor Time", processName))
+                {
+                    // 速率计数器新建后第一次取值总是 0，隔一秒再取
+                    performanceCounter.NextValue();
+                    System.Threading.Thread.Sleep(1000);
+                    return performanceCounter.NextValue();
+                }
             }
             catch (Exception e)
             {
@@ -575,8 +580,10 @@ namespace SDKBase
             try
             {
                 string processName = Process.GetCurrentProcess().ProcessName;
-                PerformanceCounter performanceCounter = new PerformanceCounter("Process", "Working Set", processName);
-                return performanceCounter.NextValue();
+                using (PerformanceCounter performanceCounter = new PerformanceCounter("Process", "Working Set", processName))
+                {
+                    return performanceCounter.NextValue();
+                }
             }
             catch (Exception e)
             {
@@ -688,11 +695,13 @@ namespace SDKBase
         {
             try
             {
-                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-                byte[] imageBytes = new byte[fs.Length];
-                fs.Read(imageBytes, 0, (int)fs.Length);
-                string base64String = Convert.ToBase64String(imageBytes);
-                return base64String;
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+                {
+                    byte[] imageBytes = new byte[fs.Length];
+                    fs.Read(imageBytes, 0, (int)fs.Length);
+                    string base64String = Convert.ToBase64String(imageBytes);
+                    return base64String;
+                }
             }
             catch (Exception e)
             {

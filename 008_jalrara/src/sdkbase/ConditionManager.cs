@@ -40,19 +40,17 @@ namespace SDKBase
             necessList.Remove(name);
             if (necessList == null || necessList.Count == 0)
             {
-                if (necessList == null || necessList.Count == 0)
-                {
-                    OnComplete?.Invoke();
-                    OnComplete = null;
-                    timer?.Dispose();
-                }
-                else
-                {
-                    if (timer != null) return;
-                    timer = new Timer(m_timeout);
-                    timer.Elapsed += OnConditionTimeout;
-                    timer.AutoReset = false;
-                }
+                OnComplete?.Invoke();
+                OnComplete = null;
+                timer?.Dispose();
+            }
+            else
+            {
+                if (timer != null) return;
+                timer = new Timer(m_timeout * 1000);
+                timer.Elapsed += OnConditionTimeout;
+                timer.AutoReset = false;
+                timer.Start();
             }
         }
 

@@ -77,6 +77,8 @@ namespace SDKBase {
             if (payCallBack != null) {
                 payCallBack += callback;
 
+            } else {
+                payCallBack = callback;
             }
         }
         public virtual void RemoveCallBack(Action<string> callback) {

@@ -1022,7 +1022,7 @@ namespace SDKBase
                 string map = "";
                 foreach (KeyValuePair<string, string> stringStringPair in dic)
                 {
-                    map = map + "&" + stringStringPair.Key + "=" + stringStringPair.Value;
+                    map = map + "&" + stringStringPair.Key + "=" + HttpUtility.UrlEncode(stringStringPair.Value);
                 }
 
                 return map;
@@ -1040,8 +1040,17 @@ namespace SDKBase
             var result = await HttpUtil.PostAsync(GetJTUrl() + JTSLSToken,
                 AESUtil.AesEncryptBytes(JsonMapper.ToJson(body), JTPayKey));
 
-            EVLELIX.Instance().SDKLog("slsToken = " + AESUtil.AESDecrypt(result.RawBytes, JTPayKey),false);
-            JsonData data = JsonMapper.ToObject(AESUtil.AESDecrypt(result.RawBytes, JTPayKey));
+            JsonData data = null;
+            try
+            {
+                EVLELIX.Instance().SDKLog("slsToken = " + AESUtil.AESDecrypt(result.RawBytes, JTPayKey),false);
+                data = JsonMapper.ToObject(AESUtil.AESDecrypt(result.RawBytes, JTPayKey));
+            }
+            catch (Exception e)
+            {
+                // 请求失败或回包解不开时走下面的失败分支
+                EVLELIX.Instance().SDKLog("slsToken decrypt fail:" + e.Message, false);
+            }
             if (data != null && data.ContainsKey("code") && data["code"].ToString() == "200")
             {
                 try

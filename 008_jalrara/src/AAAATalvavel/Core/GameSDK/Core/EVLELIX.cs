@@ -370,6 +370,9 @@ namespace SDKBase
             catch (Exception e)
             {
                 SDKError("InitSDKByName fail: " + e.Message);
+                // 旧渠道已销毁，新渠道没有拉起：不再引用，也不把没加载的 dll 名当作成功返回
+                sdk = null;
+                dllName = "";
             }
 
             return dllName;
@@ -802,11 +805,11 @@ namespace SDKBase
         {
             if (firstDic.ContainsKey(key))
             {
-                firstDic[key] = true;
+                firstDic[key] = false;
             }
             else
             {
-                firstDic.Add(key, true);
+                firstDic.Add(key, false);
             }
         }
 
@@ -814,11 +817,11 @@ namespace SDKBase
         {
             if (firstDic.ContainsKey(key))
             {
-                firstDic[key] = false;
+                firstDic[key] = true;
             }
             else
             {
-                firstDic.Add(key, false);
+                firstDic.Add(key, true);
             }
         }
 

@@ -135,6 +135,7 @@ namespace SDKBase
                     int length = socket.Receive(arrServerRecvMsg);
                     if (length == 0)
                     {
+                        socket.Close();
                         return;
                     }
                     string strSRecMsg = Encoding.UTF8.GetString(arrServerRecvMsg, 0, length);
@@ -144,6 +145,7 @@ namespace SDKBase
                 catch (Exception ex)
                 {
                     Singleton<EVLELIX>.Instance().SDKError("Receive fail:" + ex.Message);
+                    socket.Close();
                     return;
                 }
             }

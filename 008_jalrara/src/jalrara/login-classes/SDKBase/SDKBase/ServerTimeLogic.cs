@@ -65,7 +65,7 @@ namespace SDKBase
             }
             else
             {
-                Singleton<EVLELIX>.Instance().SDKError("HeartReportDmp fail:" + jsonData.ToJson());
+                Singleton<EVLELIX>.Instance().SDKError("HeartReportDmp fail:" + jsonData?.ToJson());
             }
             serverTimer = new Timer();
             serverTimer.Elapsed += (sender, args) =>

@@ -52,6 +52,14 @@ namespace SDKBase
                 catch (Exception ex)
                 {
                     Singleton<EVLELIX>.Instance().SDKError("LoginException:" + ex.Message);
+                    // 游戏在等登录结果，失败也要回复
+                    loginResult.isSuccess = false;
+                    loginResult.errorMsg = ex.Message;
+                    SDKMsgConfig.MessageInfo failInfo = new SDKMsgConfig.MessageInfo();
+                    failInfo.type = SDKMsgConfig.E_MessageType.LoginReturn;
+                    failInfo.str = JsonMapper.ToJson(loginResult);
+                    failInfo.infoID = m_info;
+                    Singleton<EVLELIX>.Instance().SendMessageToGame(JsonMapper.ToJson(failInfo));
                 }
             });
         }

@@ -20,7 +20,8 @@ namespace SDKBase
             var realNameTask = Task.Run(async () =>
             {
                 var loginData = (LoginData)await HttpLogic.GetToken("");
-                if (!loginData.isSuccess)
+                // 请求本身失败时 GetToken 返回 null，按获取失败处理，游戏才不会一直等
+                if (loginData == null || !loginData.isSuccess)
                 {
                     string errorMsg = "登录异常，请退出游戏重新开始游戏。";
                     if (HttpLogic.isScanLogin)
