@@ -84,6 +84,15 @@ namespace Program.Tests
             EVLELIX.Instance().SetCanGame(false);
             Assert.Equal(0, (int)page.Request("CheckToken4399Req", new { data = JsonConvert.SerializeObject(login) })["code"]);
             Assert.True(EVLELIX.Instance().CanGame());
+            Sdk.Server.U8Key = "rotated";
+            try
+            {
+                Assert.Equal(EErrorCode.eErrorCode_CheckTokenFail, SDK4399.G4399HttpLogic.GetToken(JsonConvert.SerializeObject(login)).Result.code);
+            }
+            finally
+            {
+                Sdk.Server.U8Key = Sdk.U8Key;
+            }
             using (var game = new GameClient())
             {
                 var url = Pay(game, out var order);

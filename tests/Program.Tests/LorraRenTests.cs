@@ -133,6 +133,9 @@ namespace Program.Tests
                 Assert.StartsWith("https://testh5page.sdkhost.example/scanpay/index.html?appID=10001&channelID=3154&channelSortId=1_0_1&", url);
                 Assert.Contains("&userID=9001&", url);
             }
+            var broken = JsonConvert.SerializeObject(new { scanCodeType = "1", token = (string)null });
+            Assert.Equal((int)EErrorCode.SDK_ERROR, (int)page.Request("CheckTokenReq", new { scanLogin = broken, sdkData = "{}" })["code"]);
+            Assert.False(EVLELIX.Instance().CanGame());
         }
     }
 }

@@ -35,7 +35,7 @@ namespace SDK4399
                 // 直接转换
                 LoginData loginData = (LoginData)httpData;
 
-                if (loginData != null)
+                if (loginData != null && loginData.isSuccess)
                 {
                     EVLELIX.Instance().SDKLog("GetToken: success", false);
 

@@ -31,7 +31,7 @@ namespace SDK4399
                 loginJson.Clear();
                 for (int i = 0; i < args.Length; ++i)
                 {
-                    var kv = args[i].Split('=');
+                    var kv = args[i].Split(new[] { '=' }, 2);
                     if (kv.Length == 2)
                     {
                         loginJson[kv[0]] = kv[1];

@@ -239,7 +239,7 @@ namespace LORRAREN {
                         GMAntiaddictData antiaddictData = JsonMapper.ToObject<GMAntiaddictData>(result.data.ToJson());
                         return antiaddictData;
                     }else {
-                        SDKBase.Singleton<EVLELIX>.Instance().SDKError(string.Format("AntiAddictReport fail code = {0}", result.code));
+                        SDKBase.Singleton<EVLELIX>.Instance().SDKError(string.Format("AntiAddictReport fail code = {0}", result?.code));
                     }
                 }catch (Exception e) {
                     SDKBase.Singleton<EVLELIX>.Instance().SDKError("AntiAddictReport fail:" + e.Message);
@@ -284,7 +284,7 @@ namespace LORRAREN {
                             return 1;
                         }
                     } else {
-                        SDKBase.Singleton<EVLELIX>.Instance().SDKError(string.Format("GetAdultState fail code = {0}", result.code));
+                        SDKBase.Singleton<EVLELIX>.Instance().SDKError(string.Format("GetAdultState fail code = {0}", result?.code));
                     }
                 } else {
                     SDKBase.Singleton<EVLELIX>.Instance().SDKError("GetAdultState fail:" + response?.ErrorMessage);
@@ -305,7 +305,7 @@ namespace LORRAREN {
                 if (result != null && result.code == 200) {
                     tipJson = result.data;
                 } else {
-                    SDKBase.Singleton<EVLELIX>.Instance().SDKError(string.Format("AntiAddictReport fail。状态{0}", result.code));
+                    SDKBase.Singleton<EVLELIX>.Instance().SDKError(string.Format("AntiAddictReport fail。状态{0}", result?.code));
                 }
             } else {
                 SDKBase.Singleton<EVLELIX>.Instance().SDKError("AntiAddictReport fail:" + response?.ErrorMessage);

@@ -165,7 +165,9 @@ namespace Star.LauncherCore
                 }
                 catch (Exception e)
                 {
-
+                    // 扫码数据解析中途失败，不能沿用前面已置上的成功码
+                    Singleton<EVLELIX>.Instance().SDKError("scanLogin fail:" + e.Message, true);
+                    resp.code = EErrorCode.SDK_ERROR;
                 }
 
             }

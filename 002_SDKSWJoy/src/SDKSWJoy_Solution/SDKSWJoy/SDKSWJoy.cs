@@ -65,7 +65,7 @@ namespace SDKSWJoy
             JsonData jsonData = new JsonData();
             for (int i = 0; i < codeArr.Length; i++)
             {
-                string[] strArr = codeArr[i].Split('=');
+                string[] strArr = codeArr[i].Split(new[] { '=' }, 2);
                 if (strArr.Length == 2 && strArr[0] == "code")
                 {
                     jsonData["code"] = strArr[1];

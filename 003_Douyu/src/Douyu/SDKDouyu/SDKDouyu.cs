@@ -36,7 +36,7 @@ namespace SDKDouyu
                 loginJson.Clear();
                 for (int i = 0; i < strings.Length; i++)
                 {
-                    string[] keyValue = strings[i].Split('=');
+                    string[] keyValue = strings[i].Split(new[] { '=' }, 2);
                     if (keyValue.Length == 2)
                     {
                         loginJson[keyValue[0]] = keyValue[1];

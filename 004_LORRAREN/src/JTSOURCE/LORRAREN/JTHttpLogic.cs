@@ -445,8 +445,9 @@ namespace LORRAREN
                     var info = JsonMapper.ToObject<BindInfo>(result.Content);
                     return info?.data?.userBindInfo?.Select(a => a.userID)?.ToList();
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    EVLELIX.Instance().SDKError("getBindInfo fail:" + e.Message);
                     return null;
                 }
             }
@@ -501,7 +502,7 @@ namespace LORRAREN
                     }
                     else
                     {
-                        EVLELIX.Instance().SDKError(string.Format("JTDevicesReport fail code = {0}", result.code));
+                        EVLELIX.Instance().SDKError(string.Format("JTDevicesReport fail code = {0}", result?.code));
                     }
 
                 }

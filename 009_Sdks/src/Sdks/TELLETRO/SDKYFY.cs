@@ -22,7 +22,7 @@ namespace SDKYFY
             var callBackData = new JsonData();
             foreach (var item in items)
             {
-                var keyppair = item.Split('=');
+                var keyppair = item.Split(new[] { '=' }, 2);
                 if (keyppair.Length == 2)
                 {
                     if (keyppair[0] == "token")

@@ -20,7 +20,7 @@ namespace SDKYFY
             // 跳过第一个参数，第一个是程序本身
             for (int i = 1; i < args.Length; i++)
             {
-                string[] items = args[i].Split('=');
+                string[] items = args[i].Split(new[] { '=' }, 2);
                 if (items.Length == 2)
                 {
                     dicArgs.Add(items[0], items[1]);

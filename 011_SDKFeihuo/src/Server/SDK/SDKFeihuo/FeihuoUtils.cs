@@ -19,7 +19,7 @@ namespace SDKFeihuo
                 dicArgs.Clear();
                 for (int i = 0; i < ss.Length; i++)
                 {
-                    var sss = ss[i].Split(new char[] { '=' });
+                    var sss = ss[i].Split(new char[] { '=' }, 2);
                     if (sss.Length == 2)
                     {
                         dicArgs.Add(sss[0], sss[1]);
