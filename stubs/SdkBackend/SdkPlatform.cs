@@ -129,7 +129,7 @@ namespace SdkBackend
                     // 数数上报: source=server&appid=..&dryRun=0&data={json}
                     var text = Encoding.UTF8.GetString(r.Body);
                     var at = text.IndexOf("&data=", StringComparison.Ordinal);
-                    var evt = JObject.Parse(text.Substring(at + 6));
+                    var evt = JObject.Parse(WebUtility.UrlDecode(text.Substring(at + 6)));
                     evt["appid"] = text.Split('&').First(x => x.StartsWith("appid=")).Substring(6);
                     Events.Enqueue(evt);
                     return Json(new JObject { ["code"] = 0 });

@@ -290,6 +290,53 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void RemovedOrClearedAssetPacksAreNotSavedAgain()
+        {
+            var file = Path.Combine(Sdk.NewFolder(), "assetpacks.json");
+            var packs = new velratia.AssetPacks();
+            packs.AddPack(new velratia.AssetPack { name = "p1", hash = "h1" });
+            var second = new velratia.AssetPack { name = "p2", hash = "h2" };
+            packs.AddPack(second);
+            packs.Save(file);
+            packs.Remove(second);
+            packs.Save(file);
+            Assert.Equal(new[] { "p1" }, velratia.AssetPacks.Load(file).data.Select(x => x.name));
+            packs.Clear();
+            packs.Save(file);
+            Assert.Empty(velratia.AssetPacks.Load(file).data);
+        }
+
+        [Fact]
+        public void DecompressEndsWithNothingToDoOrWithTheFailure()
+        {
+            var folder = Sdk.NewFolder();
+            var none = new velratia.DecompressRequest { inputPath = Path.Combine(folder, "ZipFiles"), outputPath = Path.Combine(folder, "Bundles") };
+            none.Start();
+            Assert.True(none.isDone);
+            Assert.Equal(0, none.count);
+
+            var zip = Path.Combine(folder, "ZipFiles", "h1.bundle");
+            Directory.CreateDirectory(Path.GetDirectoryName(zip));
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("a.txt").Open()))
+            {
+                writer.Write("new");
+            }
+            Directory.CreateDirectory(none.outputPath);
+            File.WriteAllText(Path.Combine(none.outputPath, "a.txt"), "old");
+            velratia.Assets.LoadVersions("{\"builds\":[{\"name\":\"main\",\"version\":1,\"bundles\":[{\"name\":\"ui\",\"hash\":\"h1\",\"size\":3,\"zipSize\":" + new FileInfo(zip).Length + "}],\"entries\":[],\"packs\":[]}]}");
+            var request = new velratia.DecompressRequest { inputPath = Path.GetDirectoryName(zip), outputPath = none.outputPath };
+            request.Start();
+            Sdk.Until(() =>
+            {
+                request.Update();
+                return request.isDone;
+            }, 5000);
+            Assert.False(request.success);
+            Assert.Equal("old", File.ReadAllText(Path.Combine(none.outputPath, "a.txt")));
+        }
+
+        [Fact]
         public void MiddlePlatformPatchIsAnsweredForTheChannel()
         {
             Sdk.Server.Patches["1_0_mp"] = JObject.FromObject(new { versionId = "r9", content = new { cdn_url = "https://a.example/rel_1", is_auto_update = "0", game_version = "2.0" } });

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SDKBase;
@@ -194,8 +195,21 @@ namespace Program.Tests
             var file = Path.Combine(Environment.CurrentDirectory, "upload-test.log");
             File.WriteAllText(file, "launcher log line");
             CustomResult result = null;
-            OSSManager.AsyncPutObject(file, "uid42", r => result = r, "text/plain").Wait();
-            Sdk.Until(() => result != null);
+            var release = new ManualResetEventSlim();
+            Task upload = null;
+            // the log is still open for writing, and the caller gets its thread back while the upload (held here at its result) goes on
+            using (new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+            {
+                try
+                {
+                    Assert.True(Task.Run(() => { upload = OSSManager.AsyncPutObject(file, "uid42", r => { release.Wait(); result = r; }, "text/plain"); }).Wait(10000));
+                }
+                finally
+                {
+                    release.Set();
+                }
+                upload.Wait();
+            }
             Assert.True(result.isSuccess, result.errorMsg);
             Assert.Equal("RALRONOR/User_uid42/upload-test.log", result.extra);
             Assert.Equal("launcher log line", Encoding.UTF8.GetString(Sdk.Server.Objects["galneno-logcat/RALRONOR/User_uid42/upload-test.log"]));

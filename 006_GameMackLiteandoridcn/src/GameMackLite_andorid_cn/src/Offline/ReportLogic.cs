@@ -27,7 +27,7 @@ namespace Star.LauncherCore {
                 properties["#lib_version"] = "2.0.0";
             }
             platform["properties"] = properties;
-            return "source=server&appid="+SDKBase.Singleton<MyUser>.Instance().SDKConfig?.appid + "&dryRun=0&data=" + platform.ToJson();
+            return "source=server&appid="+SDKBase.Singleton<MyUser>.Instance().SDKConfig?.appid + "&dryRun=0&data=" + System.Web.HttpUtility.UrlEncode(platform.ToJson());
         }
             
         public static async Task<JsonData> GetPublicArgs()

@@ -80,6 +80,7 @@ namespace Star.LauncherCore
             Singleton<MessageDispatcher>.Instance().UnRegisterMessageHandler("TraceInfo", TraceInfo);
             Singleton<MessageDispatcher>.Instance().UnRegisterMessageHandler("LogoutSuccess", LogoutSuccess);
             Singleton<MessageDispatcher>.Instance().UnRegisterMessageHandler("GameExit", GameExit);
+            Singleton<MessageDispatcher>.Instance().UnRegisterMessageHandler("LoginSuccess", LoginSuccess);
         }
         private void CloseDownLoad(string obj)
         {

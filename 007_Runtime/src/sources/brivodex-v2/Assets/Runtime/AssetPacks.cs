@@ -110,10 +110,12 @@ namespace velratia
             data.Clear();
             m_packs.Clear();
             m_assets.Clear();
+            m_dirty = true;
         }
 
         public void Remove(AssetPack _pack)
         {
+            data.Remove(_pack);
             m_packs.Remove(_pack.file);
             foreach (var item in _pack.files)
             {

@@ -49,7 +49,7 @@ namespace velratia
         protected override void OnStart()
         {
             if (string.IsNullOrEmpty(inputPath)) inputPath = Assets.dataPath + "/" + "ZipFiles";
-            var files = Directory.GetFiles(inputPath, "*.bundle", SearchOption.AllDirectories);
+            var files = Directory.Exists(inputPath) ? Directory.GetFiles(inputPath, "*.bundle", SearchOption.AllDirectories) : new string[0];
             m_files.AddRange(files);
             count = m_files.Count;
             if (count == 0)
@@ -64,7 +64,15 @@ namespace velratia
             {
                 Parallel.ForEach(m_files, _file =>
                 {
-                    Decompress(_file);
+                    try
+                    {
+                        Decompress(_file);
+                    }
+                    catch (System.Exception e)
+                    {
+                        // 解压失败也要计数，请求才能以失败结束
+                        error = e.Message;
+                    }
                     Interlocked.Increment(ref m_index);
                 });
             });

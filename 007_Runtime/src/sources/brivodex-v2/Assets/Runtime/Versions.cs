@@ -135,6 +135,7 @@ namespace velratia
 
         public void SetBuild(string _build, BuildVersion _value)
         {
+            if (m_builds.TryGetValue(_build, out var old)) builds.Remove(old);
             m_builds[_build] = _value;
             builds.Add(_value);
         }

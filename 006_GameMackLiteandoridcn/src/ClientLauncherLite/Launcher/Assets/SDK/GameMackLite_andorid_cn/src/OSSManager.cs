@@ -51,12 +51,12 @@ namespace SDKBase {
             var now = CommonUtil.GetTimeMillSeconds();
             if (now - lastTime < (60 * 1000)) {
                 Singleton<EVLELIX>.Instance().SDKError("请求ReGetToken太频繁，冷却中");
-                m_result(new CustomResult { isSuccess = false, errorMsg = "上传失败：" + errorMsg});
+                m_result?.Invoke(new CustomResult { isSuccess = false, errorMsg = "上传失败：" + errorMsg});
                 return;
             }
             lastTime = now;
             JsonData data =  await HttpLogic.GetSLSToken();
-            if (data.ContainsKey("data") && data["data"].ContainsKey("accessKeySecret")) {
+            if (data != null && data.ContainsKey("data") && data["data"].ContainsKey("accessKeySecret")) {
                 m_ak = data["data"]["accessKeyId"].ToString();
                 m_sk = data["data"]["accessKeySecret"].ToString();
                 m_token = data["data"]["token"].ToString();
@@ -94,7 +94,7 @@ namespace SDKBase {
             catch (Exception e)
             {
                 Singleton<EVLELIX>.Instance().SDKError("上传失败 ：" + e.Message);
-                ReGetToken(ar.AsyncState.ToString());
+                ReGetToken(e.Message);
             }
             finally
             {
@@ -129,7 +129,8 @@ namespace SDKBase {
                 SaveLastArgs(filePath, uuid, result, contentType);
                 m_result = result;
                 Singleton<EVLELIX>.Instance().SDKLog("OSSManager AsyncPutObject ");
-                using (var fs = File.Open(filePath, FileMode.Open))
+                // 只读打开，日志等仍被别处写着的文件也能上传
+                using (var fs = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     var metadata = new ObjectMetadata();
                     metadata.UserMetadata.Add("mykey1", "myval1");
@@ -145,7 +146,8 @@ namespace SDKBase {
                     Singleton<EVLELIX>.Instance().SDKLog(string.Format("OSSManager fileName  = {0} {1} {2}", fileName, fileName == null , fs == null));
                     curFilePath = fileName;
                     client.BeginPutObject(bucketName, fileName, fs, metadata, PutObjectCallback, resultStr.ToCharArray());
-                    _event.WaitOne();
+                    // 等上传回调时不占住调用方(界面)线程
+                    await Task.Run(() => _event.WaitOne());
                 }
             }
             catch (OssException ex)
