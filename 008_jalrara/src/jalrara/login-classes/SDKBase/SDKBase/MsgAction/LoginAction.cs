@@ -41,13 +41,6 @@ namespace SDKBase
                         loginResult.isSuccess = false;
                         loginResult.errorMsg = "渠道信息错误：" + result;
                     }
-
-                    SDKMsgConfig.MessageInfo showInfo = new SDKMsgConfig.MessageInfo();
-                    showInfo.type = SDKMsgConfig.E_MessageType.LoginReturn;
-                    showInfo.str = JsonMapper.ToJson(loginResult);
-                    showInfo.infoID = m_info;
-                    string jsonData = JsonMapper.ToJson(showInfo);
-                    Singleton<EVLELIX>.Instance().SendMessageToGame(jsonData);
                 }
                 catch (Exception ex)
                 {
@@ -55,12 +48,14 @@ namespace SDKBase
                     // 游戏在等登录结果，失败也要回复
                     loginResult.isSuccess = false;
                     loginResult.errorMsg = ex.Message;
-                    SDKMsgConfig.MessageInfo failInfo = new SDKMsgConfig.MessageInfo();
-                    failInfo.type = SDKMsgConfig.E_MessageType.LoginReturn;
-                    failInfo.str = JsonMapper.ToJson(loginResult);
-                    failInfo.infoID = m_info;
-                    Singleton<EVLELIX>.Instance().SendMessageToGame(JsonMapper.ToJson(failInfo));
                 }
+
+                SDKMsgConfig.MessageInfo showInfo = new SDKMsgConfig.MessageInfo();
+                showInfo.type = SDKMsgConfig.E_MessageType.LoginReturn;
+                showInfo.str = JsonMapper.ToJson(loginResult);
+                showInfo.infoID = m_info;
+                string jsonData = JsonMapper.ToJson(showInfo);
+                Singleton<EVLELIX>.Instance().SendMessageToGame(jsonData);
             });
         }
     }
