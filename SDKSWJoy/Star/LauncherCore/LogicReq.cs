@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using System.Runtime.CompilerServices;
 using Star.LauncherCore;
 using SDKBase;
 using GameLibLitJson;
@@ -9,12 +8,6 @@ namespace Star.LauncherCore
     public class LoginCodeSWJoyReq : BaseReq<BaseResp>
     {
         public string shunwangPay;
-
-        public LoginCodeSWJoyReq()
-        {
-
-
-        }
 
         protected override async Task<BaseResp> ExecInner()
         {
