@@ -53,7 +53,6 @@ namespace Star.LauncherCore
                 if (string.IsNullOrEmpty(sdkToken))
                 {
                     resp.sdkToken = loginData.sdkToken;
-                    loginData.sdkToken = loginData.sdkToken;
                 }
                 else
                 {
