@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Compression;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Net;
-using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Policy;
 using System.Threading.Tasks;
 using GameLibLitJson;
 using SDKBase;
@@ -25,7 +20,6 @@ namespace LORRAREN
         private const string scanDebugPayUrl = "https://testh5page.sdkhost.example/scanpay/index.html";
         private const string scanPrePayUrl = "https://cdnh5page.sdkhost.example/gray/scanpay/index.html";
         private const string scanReleasePayUrl = "https://cdnh5page.sdkhost.example/scanpay/index.html";
-        private string test = "";
 
         public override void Init()
         {
