@@ -121,7 +121,7 @@ namespace Star.Launcher
             EVLELIX.Instance().Init();
 
             ShowBG();
-            browser.RequestHandler = new MyRequestHander(m_messageBridge.GetInitScript());
+            browser.RequestHandler = new MyRequestHandler(m_messageBridge.GetInitScript());
             browser.BrowserSettings = new BrowserSettings(false)
             {
                 DefaultEncoding = "utf-8",
@@ -273,9 +273,7 @@ namespace Star.Launcher
                 var path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "image", "bg.png");
                 if (File.Exists(path))
                 {
-                    var uri = new Uri(path);
-                    var tmp = new BitmapImage(uri);
-                    bg.Source = tmp;
+                    bg.Source = new BitmapImage(new Uri(path));
                 }
             }
             catch (Exception)
@@ -323,7 +321,7 @@ namespace Star.Launcher
 
         private void InitNotifyIcon()
         {
-            m_notifyIcon.Icon = (System.Drawing.Icon)Star.Launcher.Properties.Resources.icon;
+            m_notifyIcon.Icon = Star.Launcher.Properties.Resources.icon;
             m_notifyIcon.Visible = true;
             m_notifyIcon.DoubleClick += (object obj, EventArgs evt) =>
             {
@@ -546,10 +544,10 @@ namespace Star.Launcher
             }
         }
 
-        public class MyRequestHander : RequestHandler
+        public class MyRequestHandler : RequestHandler
         {
             private string m_injection;
-            public MyRequestHander(string injection)
+            public MyRequestHandler(string injection)
             {
                 m_injection = injection;
             }
@@ -730,7 +728,7 @@ namespace Star.Launcher
             isSend = true;
             string dirPath = Path.Combine(Directory.GetCurrentDirectory(), "log");
             DirectoryInfo dirInfo = new DirectoryInfo(dirPath);
-            Thread stagthread = new Thread(new ThreadStart(async () =>
+            Thread staThread = new Thread(new ThreadStart(async () =>
             {
                 try
                 {
@@ -762,9 +760,9 @@ namespace Star.Launcher
                     System.Windows.MessageBox.Show("上传失败，" + ex.Message);
                 }
             }));
-            stagthread.SetApartmentState(ApartmentState.STA);
-            stagthread.Start();
-            stagthread.Join();
+            staThread.SetApartmentState(ApartmentState.STA);
+            staThread.Start();
+            staThread.Join();
         }
     }
 }
