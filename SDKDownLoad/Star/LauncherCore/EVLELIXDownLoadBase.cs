@@ -44,7 +44,7 @@ namespace Star.LauncherCore
         }
         public string Logout()
         {
-            APIService.Notify<SDKLogoutNotify>(new SDKLogoutNotify());
+            APIService.Notify(new SDKLogoutNotify());
             return "";
         }
         private void GameExit(string obj)
