@@ -293,24 +293,24 @@ namespace Program.Tests
         public void RemovedOrClearedAssetPacksAreNotSavedAgain()
         {
             var file = Path.Combine(Sdk.NewFolder(), "assetpacks.json");
-            var packs = new velratia.AssetPacks();
-            packs.AddPack(new velratia.AssetPack { name = "p1", hash = "h1" });
-            var second = new velratia.AssetPack { name = "p2", hash = "h2" };
+            var packs = new xasset.AssetPacks();
+            packs.AddPack(new xasset.AssetPack { name = "p1", hash = "h1" });
+            var second = new xasset.AssetPack { name = "p2", hash = "h2" };
             packs.AddPack(second);
             packs.Save(file);
             packs.Remove(second);
             packs.Save(file);
-            Assert.Equal(new[] { "p1" }, velratia.AssetPacks.Load(file).data.Select(x => x.name));
+            Assert.Equal(new[] { "p1" }, xasset.AssetPacks.Load(file).data.Select(x => x.name));
             packs.Clear();
             packs.Save(file);
-            Assert.Empty(velratia.AssetPacks.Load(file).data);
+            Assert.Empty(xasset.AssetPacks.Load(file).data);
         }
 
         [Fact]
         public void DecompressEndsWithNothingToDoOrWithTheFailure()
         {
             var folder = Sdk.NewFolder();
-            var none = new velratia.DecompressRequest { inputPath = Path.Combine(folder, "ZipFiles"), outputPath = Path.Combine(folder, "Bundles") };
+            var none = new xasset.DecompressRequest { inputPath = Path.Combine(folder, "ZipFiles"), outputPath = Path.Combine(folder, "Bundles") };
             none.Start();
             Assert.True(none.isDone);
             Assert.Equal(0, none.count);
@@ -324,8 +324,8 @@ namespace Program.Tests
             }
             Directory.CreateDirectory(none.outputPath);
             File.WriteAllText(Path.Combine(none.outputPath, "a.txt"), "old");
-            velratia.Assets.LoadVersions("{\"builds\":[{\"name\":\"main\",\"version\":1,\"bundles\":[{\"name\":\"ui\",\"hash\":\"h1\",\"size\":3,\"zipSize\":" + new FileInfo(zip).Length + "}],\"entries\":[],\"packs\":[]}]}");
-            var request = new velratia.DecompressRequest { inputPath = Path.GetDirectoryName(zip), outputPath = none.outputPath };
+            xasset.Assets.LoadVersions("{\"builds\":[{\"name\":\"main\",\"version\":1,\"bundles\":[{\"name\":\"ui\",\"hash\":\"h1\",\"size\":3,\"zipSize\":" + new FileInfo(zip).Length + "}],\"entries\":[],\"packs\":[]}]}");
+            var request = new xasset.DecompressRequest { inputPath = Path.GetDirectoryName(zip), outputPath = none.outputPath };
             request.Start();
             Sdk.Until(() =>
             {

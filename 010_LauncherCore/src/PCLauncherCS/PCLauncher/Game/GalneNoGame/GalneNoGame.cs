@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using xasset = velratia;
 
 namespace Star.LauncherCore.Game.GalneNoGame
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 
-namespace velratia
+namespace xasset
 {
     [System.Serializable]
     public class Versions

@@ -4,7 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using Newtonsoft.Json;
 
-namespace velratia
+namespace xasset
 {
     public static class Assets
     {

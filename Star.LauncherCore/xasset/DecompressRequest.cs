@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace velratia
+namespace xasset
 {
     public class DecompressRequest : Request
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace velratia
+namespace xasset
 {
     /// <summary>
     /// 定义异步操作状态

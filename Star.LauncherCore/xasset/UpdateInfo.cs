@@ -1,7 +1,7 @@
 using System.IO;
 using Newtonsoft.Json;
 
-namespace velratia
+namespace xasset
 {
     [System.Serializable]
     public class UpdateInfo
@@ -22,8 +22,7 @@ namespace velratia
         {
             if (!File.Exists(_file)) return new UpdateInfo();
             var json = File.ReadAllText(_file);
-            var obj = JsonConvert.DeserializeObject<UpdateInfo>(json);
-            return obj;
+            return JsonConvert.DeserializeObject<UpdateInfo>(json);
         }
     }
 }

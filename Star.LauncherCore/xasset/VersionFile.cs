@@ -1,4 +1,4 @@
-namespace velratia
+namespace xasset
 {
     [System.Serializable]
     public class VersionFile
