@@ -495,7 +495,7 @@ namespace LORRAREN
                 try
                 {
                     EVLELIX.Instance().SDKLog("result = " + AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
-                    var result = JsonMapper.ToObject<CustomHttPResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
+                    var result = JsonMapper.ToObject<CustomHttpResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
                     if (result != null && result.code == 200)
                     {
 

@@ -234,7 +234,7 @@ namespace LORRAREN {
             if (response != null && response.StatusCode == HttpStatusCode.OK && response.RawBytes != null) {
                 try {
                     SDKBase.Singleton<EVLELIX>.Instance().SDKLog("result = " + AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
-                    CustomHttPResult result = JsonMapper.ToObject<CustomHttPResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
+                    CustomHttpResult result = JsonMapper.ToObject<CustomHttpResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
                     if (result != null && result.code == 200) {
                         GMAntiaddictData antiaddictData = JsonMapper.ToObject<GMAntiaddictData>(result.data.ToJson());
                         return antiaddictData;
@@ -268,7 +268,7 @@ namespace LORRAREN {
                 var response = await HttpUtil.AsyncPostAddToken(JTHttpLogic.GetBaseUrl() + "/login/realName/query", AESUtil.AesEncryptBytes(JsonMapper.ToJson(form), HttpLogic.JTPayKey), SDKBase.Singleton<MyUser>.Instance().GetLoginData()?.sdkToken);
                 if (response != null && response.StatusCode == HttpStatusCode.OK && response.RawBytes != null) {
                     SDKBase.Singleton<EVLELIX>.Instance().SDKLog("result = " + AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
-                    CustomHttPResult result = JsonMapper.ToObject<CustomHttPResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
+                    CustomHttpResult result = JsonMapper.ToObject<CustomHttpResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
                     if (result != null && result.code == 200) {
                         JTAdultState adultState = new JTAdultState();
                         if (result.data.ContainsKey("adult")) {
@@ -301,7 +301,7 @@ namespace LORRAREN {
             var response = await HttpUtil.AsyncPostAddToken(JTHttpLogic.GetBaseUrl() + "/login/user/getTips", AESUtil.AesEncryptBytes(JsonMapper.ToJson(form), HttpLogic.JTPayKey), SDKBase.Singleton<MyUser>.Instance().GetLoginData()?.sdkToken);
             if (response != null && response.StatusCode == HttpStatusCode.OK && response.RawBytes != null) {
                 SDKBase.Singleton<EVLELIX>.Instance().SDKLog("result = " + AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
-                CustomHttPResult result = JsonMapper.ToObject<CustomHttPResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
+                CustomHttpResult result = JsonMapper.ToObject<CustomHttpResult>(AESUtil.AESDecrypt(response.RawBytes, HttpLogic.JTPayKey));
                 if (result != null && result.code == 200) {
                     tipJson = result.data;
                 } else {

@@ -1,5 +1,5 @@
 namespace SDKBase {
-    public interface IDorsalioService {
+    public interface ICustomerService {
         string GetKFUrl();
     }
 

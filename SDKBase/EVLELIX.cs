@@ -1186,9 +1186,9 @@ namespace SDKBase
             SDKLog("GetKFUrl");
             try
             {
-                if (sdk != null && sdk is IDorsalioService && sdk is IDorsalioService)
+                if (sdk != null && sdk is ICustomerService)
                 {
-                    return (sdk as IDorsalioService).GetKFUrl();
+                    return (sdk as ICustomerService).GetKFUrl();
                 }
             }
             catch (Exception e)

@@ -497,10 +497,9 @@ namespace SDKBase
         {
             long tmpNum = timestamp * 10000;
             DateTime dt_1970 = new DateTime(1970, 1, 1, 8, 0, 0);
-            long tricks1970 = dt_1970.Ticks;//1970年1月1日刻度
-            long time = tricks1970 + tmpNum;//日志日期刻度
-            DateTime dt = new DateTime(time);
-            return dt;
+            long ticks1970 = dt_1970.Ticks;//1970年1月1日刻度
+            long time = ticks1970 + tmpNum;//日志日期刻度
+            return new DateTime(time);
         }
 
         public class IPData
@@ -699,8 +698,7 @@ namespace SDKBase
                 {
                     byte[] imageBytes = new byte[fs.Length];
                     fs.Read(imageBytes, 0, (int)fs.Length);
-                    string base64String = Convert.ToBase64String(imageBytes);
-                    return base64String;
+                    return Convert.ToBase64String(imageBytes);
                 }
             }
             catch (Exception e)

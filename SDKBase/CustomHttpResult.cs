@@ -2,7 +2,7 @@ using GameLibLitJson;
 
 namespace SDKBase
 {
-    public class CustomHttPResult
+    public class CustomHttpResult
     {
         public int code = 0;
         public string msg = null;
