@@ -10,7 +10,6 @@ namespace Star.LauncherCore
         public string data = "";
         protected override async Task<DownLoadCheckTokenResp> ExecInner()
         {
-            var json = new JsonData();
             var resp = new DownLoadCheckTokenResp();
 
             resp.code = EErrorCode.Error_Login_Fail;
@@ -29,10 +28,9 @@ namespace Star.LauncherCore
                 resp.userID = loginData.userID;
                 resp.sdkUserID = loginData.sdkUserID;
                 resp.sdkToken = loginData.sdkToken;
-                loginData.sdkToken = loginData.sdkToken;
 
                 SDKBase.Singleton<MyUser>.Instance().SetLoginData(loginData);
-                if (loginData.isSuccess == true)
+                if (loginData.isSuccess)
                 {
                     resp.code = EErrorCode.Success;
                 }

@@ -22,11 +22,11 @@ namespace SDKYFY
             var callBackData = new JsonData();
             foreach (var item in items)
             {
-                var keyppair = item.Split(new[] { '=' }, 2);
-                if (keyppair.Length == 2)
+                var keyPair = item.Split(new[] { '=' }, 2);
+                if (keyPair.Length == 2)
                 {
-                    if (keyppair[0] == "token")
-                        callBackData["fuse_token"] = keyppair[1];
+                    if (keyPair[0] == "token")
+                        callBackData["fuse_token"] = keyPair[1];
 
                 }
             }
@@ -67,7 +67,7 @@ namespace SDKYFY
                     }
                 }
 
-                if ((int)notify.code != 0)
+                if (notify.code != EErrorCode.Success)
                 {
                     var mReportData = await ReportLogic.GetPublicArgs();
                     mReportData["generic_enum"] = "unknow";
@@ -93,7 +93,7 @@ namespace SDKYFY
             }
 
             var args = await ReportLogic.GetPublicArgs();
-            args["charging_money"] = (double)(payInfo.money / 100.0f);
+            args["charging_money"] = payInfo.money / 100.0f;
             args["charging_money_type"] = "CNY";
             args["game_order_id"] = payInfo.gameOrderID;
             args["channel_order_id"] = "unknow";
