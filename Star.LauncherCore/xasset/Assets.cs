@@ -257,8 +257,8 @@ namespace xasset
             var assetsVersion_ = new List<BuildBundle>();
             foreach (var item in versions.builds)
             {
-                foreach (var item2 in item.packs) assetsVersion.Add(item2);
-                foreach (var item2 in item.bundles) assetsVersion_.Add(item2);
+                foreach (var pack in item.packs) assetsVersion.Add(pack);
+                foreach (var bundle in item.bundles) assetsVersion_.Add(bundle);
             }
 
             foreach (var item in assetsVersion)

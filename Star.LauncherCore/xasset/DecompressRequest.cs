@@ -27,9 +27,9 @@ namespace xasset
             var info = new FileInfo(_file);
             var bundle = Path.GetFileName(_file);
             if (Assets.versions == null) return;
-            if (Assets.versions.TryGetBundle(bundle, out var bundle2))
+            if (Assets.versions.TryGetBundle(bundle, out var buildBundle))
             {
-                if (info.Length != (long) bundle2.zipSize) return;
+                if (info.Length != (long) buildBundle.zipSize) return;
                 Assets.Decompress(_file, outputPath);
             }
             else if (Assets.versions.TryGetPack(bundle, out var pack))

@@ -59,29 +59,29 @@ namespace xasset
             m_bundles.Clear();
             m_entries.Clear();
             m_packs.Clear();
-            foreach (var item in builds)
+            foreach (var build in builds)
             {
-                item.versions = this;
-                m_builds[item.name] = item;
-                foreach (var item2 in item.bundles)
+                build.versions = this;
+                m_builds[build.name] = build;
+                foreach (var bundle in build.bundles)
                 {
-                    item2.build = item;
-                    Remap(item2);
+                    bundle.build = build;
+                    Remap(bundle);
                 }
 
-                foreach (var item3 in item.entries)
+                foreach (var entry in build.entries)
                 {
-                    item3.build = item;
-                    if (!m_entries.TryGetValue(item3.group, out var list))
+                    entry.build = build;
+                    if (!m_entries.TryGetValue(entry.group, out var list))
                     {
                         list = new List<BuildEntry>();
-                        m_entries[item3.group] = list;
+                        m_entries[entry.group] = list;
                     }
 
-                    list.Add(item3);
+                    list.Add(entry);
                 }
 
-                foreach (var item4 in item.packs) Remap(item4);
+                foreach (var pack in build.packs) Remap(pack);
             }
         }
 
@@ -105,7 +105,7 @@ namespace xasset
 
         public override string ToString()
         {
-            return string.Join(".", builds.ConvertAll(_o => _o.version.ToString()));
+            return string.Join(".", builds.ConvertAll(build => build.version.ToString()));
         }
 
         public bool TryGetBuild(string _build, out BuildVersion _result)
