@@ -8,21 +8,21 @@ namespace SDKFeihuo
         static Dictionary<string, string> dicArgs = new Dictionary<string, string>();
         public static void Init()
         {
-            string[] s = Environment.GetCommandLineArgs();
-            if (s.Length < 3)
+            string[] args = Environment.GetCommandLineArgs();
+            if (args.Length < 3)
             {
                 SDKBase.Singleton<SDKBase.EVLELIX>.Instance().SDKError("没有参数,飞火是云更新游戏，登录会传参数，测试需要手动加参数");
             }
             else
             {
-                var ss = s[2].Split(new char[] { '&' });
+                var pairs = args[2].Split(new char[] { '&' });
                 dicArgs.Clear();
-                for (int i = 0; i < ss.Length; i++)
+                for (int i = 0; i < pairs.Length; i++)
                 {
-                    var sss = ss[i].Split(new char[] { '=' }, 2);
-                    if (sss.Length == 2)
+                    var keyValue = pairs[i].Split(new char[] { '=' }, 2);
+                    if (keyValue.Length == 2)
                     {
-                        dicArgs.Add(sss[0], sss[1]);
+                        dicArgs.Add(keyValue[0], keyValue[1]);
                     }
                 }
             }

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System;
-using System.Reflection;
 using System.Text;
-using System.Security.Cryptography;
 using Star.LauncherCore;
 
 namespace SDKFeihuo
@@ -33,14 +31,14 @@ namespace SDKFeihuo
         
         void LoginSuccess(string obj)
         {
-            var ss = obj.Split(new char[] { '&' });
+            var pairs = obj.Split(new char[] { '&' });
             var json = new JsonData();
-            for (int i = 0; i < ss.Length; i++)
+            for (int i = 0; i < pairs.Length; i++)
             {
-                var sss = ss[i].Split(new char[] { '=' });
-                if (sss.Length == 2 && sss[0] == "code")
+                var keyValue = pairs[i].Split(new char[] { '=' });
+                if (keyValue.Length == 2 && keyValue[0] == "code")
                 {
-                    json["code"] = sss[1];
+                    json["code"] = keyValue[1];
                 }
             }
             Task.Run(async () =>
@@ -106,7 +104,7 @@ namespace SDKFeihuo
         public override async Task<string> Pay(SDKMsgConfig.PayInfo info)
         {
             JsonData reportData = await ReportLogic.GetPublicArgs();
-            reportData["charging_money"] = (double)(info.money / 100f);
+            reportData["charging_money"] = info.money / 100f;
             reportData["charging_money_type"] = "CNY";
             reportData["game_order_id"] = info.gameOrderID;
             reportData["channel_order_id"] = "unknow";
@@ -125,7 +123,6 @@ namespace SDKFeihuo
             long timeStamp = (long)(DateTime.Now - startTime).TotalSeconds; // 相差秒数
 
             StringBuilder sb = new StringBuilder();
-            sb.Clear();
             sb.Append("ext=").Append(orderData.orderID).Append("&")
                 .Append("game_id=").Append(2221).Append("&")
                 .Append("money=").Append(info.money/100f).Append("&")
