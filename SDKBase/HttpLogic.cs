@@ -219,16 +219,16 @@ namespace SDKBase
             }
         }
 
-        public static async Task<HttpBaseData> GetToken(string @extension, string reportExtend = "")
+        public static async Task<HttpBaseData> GetToken(string extension, string reportExtend = "")
         {
             while (CommonUtil.IsCooling("GetToken",1))
             {
                 await Task.Delay(200);
             }
 
-            if (string.IsNullOrEmpty(@extension))
+            if (string.IsNullOrEmpty(extension))
             {
-                @extension = savaTokenArgvs;
+                extension = savaTokenArgvs;
             }
 
             Dictionary<string, string> form = new Dictionary<string, string>();
@@ -253,7 +253,7 @@ namespace SDKBase
             form.Add("subPackageId", subPackage);
             form.Add("deviceID", EVLELIX.Instance().GetClientID());
             form.Add("sdkVersionCode", version);
-            form.Add("extension", @extension);
+            form.Add("extension", extension);
             if (!string.IsNullOrEmpty(reportExtend))
             {
                 form.Add("reportExtension", reportExtend);
@@ -298,7 +298,7 @@ namespace SDKBase
 
                     MyUser.Instance().SetLoginData(data);
                     EVLELIX.Instance().OnLoginSuccess();
-                    savaTokenArgvs = @extension;
+                    savaTokenArgvs = extension;
                     EVLELIX.Instance().TraceError("get_token_success");
                 }
 
