@@ -1156,7 +1156,7 @@ namespace Star.LauncherCore
                             if (checkFile)
                             {
                                 FileInfo fileInfo = new FileInfo(localFilename);
-                                if (fileInfo.Length != (long)versionFile.fileSize || (HashUtils.ComputeMD5(localFilename) != versionFile.md5))
+                                if (fileInfo.Length != versionFile.fileSize || (HashUtils.ComputeMD5(localFilename) != versionFile.md5))
                                 {
                                     needDownLoad = true;
                                 }
@@ -1215,7 +1215,7 @@ namespace Star.LauncherCore
                             if (checkFile)
                             {
                                 FileInfo fileInfo = new FileInfo(localFilename);
-                                if (fileInfo.Length != (long)versionFile.fileSize || (HashUtils.ComputeMD5(localFilename) != versionFile.md5))
+                                if (fileInfo.Length != versionFile.fileSize || (HashUtils.ComputeMD5(localFilename) != versionFile.md5))
                                 {
                                     needDownLoad = true;
                                 }

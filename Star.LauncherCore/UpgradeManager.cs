@@ -76,8 +76,8 @@ namespace Star.LauncherCore {
             if(config.launcherVersion != UserSetting.defaultSetting.launcherVersion) {
                 var filelist = await WebUtil.LoadWebJsonConfigAsync<GameVersionConfig>(config.cdn, "Launcher/filelst_" + config.launcherVersion + ".json", true);
                 long size = filelist.files.Select(
-                    (@file) => {
-                        string fileName = Path.GetFullPath(@file.fileName);
+                    (file) => {
+                        string fileName = Path.GetFullPath(file.fileName);
                         string md5 = "";
                         try {
                             md5 = HashUtils.ComputeMD5(fileName);
@@ -85,10 +85,10 @@ namespace Star.LauncherCore {
                         catch {
                         }
 
-                        if(File.Exists(fileName) && md5 == @file.md5) {
+                        if(File.Exists(fileName) && md5 == file.md5) {
                             return 0L;
                         }
-                        return @file.fileSize;
+                        return file.fileSize;
                     }).Sum();
                 return size;
             }
@@ -109,8 +109,8 @@ namespace Star.LauncherCore {
                 List<VersionFile> needUpdateFiles = new List<VersionFile>();
                 await Task.Run(() => {
                     downloadTask.packages = filelist.files.Select(
-                        (@file) => {
-                            string fileName = Path.GetFullPath(@file.fileName);
+                        (file) => {
+                            string fileName = Path.GetFullPath(file.fileName);
                             string md5 = "";
                             try {
                                 md5 = HashUtils.ComputeMD5(fileName);
@@ -118,21 +118,21 @@ namespace Star.LauncherCore {
                             catch {
                             }
 
-                            if(File.Exists(fileName) && md5 == @file.md5) {
+                            if(File.Exists(fileName) && md5 == file.md5) {
                                 return null;
                             }
 
-                            Logger.Info("更新:" + @file.fileName);
-                            needUpdateFiles.Add(@file);
+                            Logger.Info("更新:" + file.fileName);
+                            needUpdateFiles.Add(file);
 
                             DownloadPackage package = new DownloadPackage();
-                            package.address = "Launcher/" + config.launcherVersion + "/" + @file.fileName;
-                            package.fileName = Path.Combine(updateFolder, @file.fileName);
-                            package.totalFileSize = @file.fileSize;
-                            package.md5 = @file.md5;
-                            if(@file.chunks.Length > 0) {
-                                package.chunks = @file.chunks.Select(
-                                    (@x) => new Chunk(@x.start, @x.start + @x.size - 1) { crc = @x.crc })
+                            package.address = "Launcher/" + config.launcherVersion + "/" + file.fileName;
+                            package.fileName = Path.Combine(updateFolder, file.fileName);
+                            package.totalFileSize = file.fileSize;
+                            package.md5 = file.md5;
+                            if(file.chunks.Length > 0) {
+                                package.chunks = file.chunks.Select(
+                                    (x) => new Chunk(x.start, x.start + x.size - 1) { crc = x.crc })
                                     .ToArray();
                             }
                             return package;
@@ -151,7 +151,7 @@ namespace Star.LauncherCore {
                     UserSetting.defaultSetting.launcherVersion = config.launcherVersion;
                     UserSetting.defaultSetting.Save();
 
-                    string[] fileList = needUpdateFiles.Select((@x) => @x.fileName).ToArray();
+                    string[] fileList = needUpdateFiles.Select((x) => x.fileName).ToArray();
                     File.WriteAllLines(updateFileList, fileList);
                     return true;
                 }
