@@ -31,7 +31,7 @@ namespace SDKDouyu
                 jsonData["appid"] = appid;
                 jsonData["timestamp"] = timestamp;
                 string sign = CommonUtil.GetStrByJson(jsonData, false) + "&key=" + key;
-                sign = SDKBase.MD5Util.MD5(sign).ToUpper();
+                sign = MD5Util.MD5(sign).ToUpper();
                 jsonData["sdk_sign"] = sign;
                 await HttpUtil.PostAsync(douyuReportUrl, Encoding.UTF8.GetBytes(jsonData.ToJson()));
             }).ConfigureAwait(false);

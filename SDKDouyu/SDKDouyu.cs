@@ -47,8 +47,8 @@ namespace SDKDouyu
                 {
                     LoginResultNotify resultNotify = await DownloadHelp.SDKGetToken(loginJson.ToJson());
                     resultNotify.code = EErrorCode.TokenSuccess;
-                    await Star.LauncherCore.APIService.Notify(resultNotify);
-                    Star.LauncherCore.Singleton<Star.LauncherCore.MessageDispatcher>.Instance().SendMessage("CloseLoginWin", "");
+                    await APIService.Notify(resultNotify);
+                    Star.LauncherCore.Singleton<MessageDispatcher>.Instance().SendMessage("CloseLoginWin", "");
 
                     DouyuLogic.ReportMac();
                 }).ConfigureAwait(false);
@@ -64,7 +64,7 @@ namespace SDKDouyu
         /// </summary>
         public override async Task<string> Pay(SDKMsgConfig.PayInfo info)
         {
-            JsonData reportData = await Star.LauncherCore.ReportLogic.GetPublicArgs();
+            JsonData reportData = await ReportLogic.GetPublicArgs();
             reportData["charging_money"] = info.money / 100f;
             reportData["charging_money_type"] = "CNY";
             reportData["game_order_id"] = info.gameOrderID;
@@ -74,7 +74,7 @@ namespace SDKDouyu
 
             HttpUtil.ReportThink("", ReportLogic.GetReportData("sdk_initiated_checkout", reportData));
 
-            OrderData orderData =  await SDKBase.HttpLogic.GetOrderID(info);
+            OrderData orderData =  await HttpLogic.GetOrderID(info);
             if (orderData != null && orderData.isSuccess)
             {
                 return DouyuLogic.GetPayUrl(info, orderData);
