@@ -87,15 +87,15 @@ namespace LORRAREN {
 				if (antiaddictCode == -1) {
 					curNetFailTime++;
 					if (curNetFailTime > maxNetFailTime) {
-						SDKBase.CommonUtil.SendError("获取防沉迷信息多次失败，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+						CommonUtil.SendError("获取防沉迷信息多次失败，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 					}
 					return;
 				}else if(antiaddictCode == 2) {
 					curNetFailTime = 0;
 					if (tipJson != null && tipJson.ContainsKey(unGameHour)) {
-						SDKBase.CommonUtil.SendError(JTHttpLogic.GetStringNoHtml(tipJson[unGameHour].ToString()), (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+						CommonUtil.SendError(JTHttpLogic.GetStringNoHtml(tipJson[unGameHour].ToString()), (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 					} else {
-						SDKBase.CommonUtil.SendError("防沉迷限制，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+						CommonUtil.SendError("防沉迷限制，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 					}
 					return;
 				}else if(antiaddictCode == 1) {
@@ -103,16 +103,16 @@ namespace LORRAREN {
 					curNetFailTime = 0;
 					if (tipJson != null) {
 						if (tipJson.ContainsKey("parentLimitTipsLoginUnderAge")) {
-							SDKBase.CommonUtil.SendError(JTHttpLogic.GetStringNoHtml(tipJson["parentLimitTipsLoginUnderAge"].ToString()), (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+							CommonUtil.SendError(JTHttpLogic.GetStringNoHtml(tipJson["parentLimitTipsLoginUnderAge"].ToString()), (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 						} else {
 							if (tipJson.ContainsKey(unGameHour)) {
-								SDKBase.CommonUtil.SendError(JTHttpLogic.GetStringNoHtml(tipJson[unGameHour].ToString()), (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+								CommonUtil.SendError(JTHttpLogic.GetStringNoHtml(tipJson[unGameHour].ToString()), (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 							} else {
-								SDKBase.CommonUtil.SendError("防沉迷限制，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+								CommonUtil.SendError("防沉迷限制，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 							}
 						}
 					}else {
-						SDKBase.CommonUtil.SendError("防沉迷限制，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
+						CommonUtil.SendError("防沉迷限制，即将退出游戏", (int)SDKMsgConfig.E_LoginType.jtID, SDKMsgConfig.E_ErrorType.Login, true);
 					}
 
 					return;
