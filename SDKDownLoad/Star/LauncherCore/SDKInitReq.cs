@@ -7,8 +7,6 @@ using SDKBase;
 namespace Star.LauncherCore {
     public class SDKInitReq : BaseReq<SDKInitResp> {
         public string args = "";
-
-        private System.Timers.Timer timer;
         
         protected override async Task<SDKInitResp> ExecInner() {
             var resp = new SDKInitResp();
