@@ -676,7 +676,7 @@ namespace SDKBase
                     logContext.RemoveAt(0);
                 }
 
-                if (GetRegion() > 1)
+                if (GetRegion() > AppRegion.Region.gray)
                 {
                     try
                     {
@@ -698,7 +698,7 @@ namespace SDKBase
 
         public void SDKWarn(string msg)
         {
-            if (sdk != null && GetRegion() <= 1)
+            if (sdk != null && GetRegion() <= AppRegion.Region.gray)
             {
                 sdk.LogWarn(msg);
             }
