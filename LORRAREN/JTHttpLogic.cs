@@ -68,7 +68,7 @@ namespace LORRAREN
             var response = HttpUtil.PostAddToken(GetBaseUrl() + JTPayInit,
                 AESUtil.AesEncryptBytes(JsonMapper.ToJson(param), HttpLogic.JTPayKey),
                  MyUser.Instance().GetLoginData()?.sdkToken,
-                    EVLELIX.Instance().GetRegion() == 1 ? "Gray-Version" : ""
+                    EVLELIX.Instance().GetRegion() == AppRegion.Region.gray ? "Gray-Version" : ""
                 );
             if (response != null && response.StatusCode == HttpStatusCode.OK && response.RawBytes != null)
             {
