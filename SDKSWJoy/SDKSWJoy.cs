@@ -167,11 +167,7 @@ namespace SDKSWJoy
 
         public override IEnumerable<Type> GetExtraAckMsg()
         {
-            var assembly = typeof(SDKSWJoy).Assembly;
-            var types = assembly.GetTypes();
-            var reqType = typeof(BaseReq);
-            var req = types.Where(x => reqType.IsAssignableFrom(x)).ToList();
-            return req;
+            return typeof(SDKSWJoy).Assembly.GetTypes().Where(x => typeof(BaseReq).IsAssignableFrom(x)).ToList();
         }
     }
 }
